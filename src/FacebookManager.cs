@@ -415,6 +415,7 @@ public class FacebookManager : MonoBehaviour
 
     private void FBUnitySDKGetProfilePictureCallback(IGraphResult res)
     {
+        StartCoroutine(_GetProfilePictureFromURL((string)((IDictionary<string, object>)res.ResultDictionary["data"])["url"]));
     }
 
     IEnumerator _GetProfilePictureFromURL(string URL)

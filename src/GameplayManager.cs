@@ -102,7 +102,8 @@ public class GameplayManager : MonoBehaviour {
 
     void Update () {
         // Set inside the lose-condition check. Handled here once: the held group goes back to the
-        // spawner before the loss flow, and the GameLost check stops it repeating.
+        // spawner before the loss flow, the GameLost check stops it repeating, and LoadLevel clears
+        // it for the next round.
         if (_isTimeout && _currentPhase != GameplayPhase.GameLost) {
             _isTimeout = false;
             PieceGroupManager.instance.ReturnPieceGroupToSpawner();
@@ -193,6 +194,7 @@ public class GameplayManager : MonoBehaviour {
 
         scoreController.Init();
         totalBlastsAmount = 0;
+        _isTimeout = false;
 
         rewardedAdWatched = false;
         _isPowerupBeingUsed = _isSettingsShowed = false;

@@ -24,10 +24,20 @@ public class GlobalManager : MonoBehaviour
             instance = this;
 
             Application.targetFrameRate = 30;
+
+            GooglePlayGames.PlayGamesPlatform.Activate();
         }
         else
         {
             Destroy(this.gameObject);
+        }
+    }
+
+    private void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            EventDispatcher.EscapeKeyPressed();
         }
     }
 

@@ -15,6 +15,10 @@ public class Purchaser : MonoBehaviour, IStoreListener
     private static string kProductNameAppleNoAds = "com.unity3d.blockpuzzletournament.services.purchasing.noads";
     private static string kProductNameGooglePlayNoAds = "com.unity3d.blockpuzzletournament.services.purchasing.noads";
 
+    // The joker packs the StorePopup offers, by tier 1 to 4
+    private static string[] kProductIDJokerPacks = { "jokers10", "jokers55", "jokers180", "jokers325" };
+    private static int[] kJokerPackAmounts = { 10, 55, 180, 325 };
+
 
     public static Purchaser Instance { get { return _Instance; } }
 
@@ -71,6 +75,10 @@ public class Purchaser : MonoBehaviour, IStoreListener
             { kProductNameAppleNoAds, AppleAppStore.Name },
             { kProductNameGooglePlayNoAds, GooglePlay.Name }
         });
+        foreach (string jokerPackID in kProductIDJokerPacks)
+        {
+            builder.AddProduct(jokerPackID, ProductType.Consumable);
+        }
 
         // Kick off the remainder of the set-up with an asynchrounous call, passing the configuration
         // and this class' instance. Expect a response either in OnInitialized or OnInitializeFailed.
@@ -85,6 +93,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
     public void BuyConsumable(int pack)
     {
+        BuyProductID(kProductIDJokerPacks[pack - 1]);
     }
 
     public void BuyNonConsumable()
@@ -199,6 +208,15 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
         int packInt = 0;
         string noAdsString = string.Empty;
+
+        packInt = Array.IndexOf(kProductIDJokerPacks, args.purchasedProduct.definition.id) + 1;
+        if (packInt > 0)
+        {
+            AccountManager.instance.AddPowerupAmount(PowerupType.Joker, kJokerPackAmounts[packInt - 1]);
+            AccountManager.instance.Save();
+            onPurchaseCompleted?.Invoke(true);
+            return PurchaseProcessingResult.Complete;
+        }
 
         if (String.Equals(args.purchasedProduct.definition.id, Constants.kProductIDNoAds, StringComparison.Ordinal))
         {

@@ -52,7 +52,7 @@ public class Test_Pelnorix : MonoBehaviour
             }
         }
 
-        PieceGroupManager.instance.SpawnPrefixedPieceGroupBehaviours(pieceGroupMasterList);
+        PieceGroupManager.instance.SpawnPrefixedPieceGroupBehaviours(pieceGroupMasterList, true, false, null);
     }
     
     private void Update()

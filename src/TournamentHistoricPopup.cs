@@ -146,22 +146,23 @@ public class TournamentHistoricPopup : BlastsPopup
                 userIDs[i].transform.parent.gameObject.SetActive(false);
         }
 
-        // The player's row goes into slot count; with 4 scores that is row 4, which the loop above
-        // just hid.
+        // The player's row, or the tenth place, goes into the tenth row, which is shown once filled.
         if (!existsInTop)
         {
-            // FindIndex is zero-based, so the first place would read "0"; if the player is absent
-            // it reads "-1" and Find returns null.
-            tenthUserRank.text = tournament.scores.FindIndex(x => x.key == AccountManager.instance.playerAccount.id).ToString();
+            // FindIndex is zero-based, so one is added for the shown place; if the player is absent
+            // Find returns null.
+            tenthUserRank.text = (tournament.scores.FindIndex(x => x.key == AccountManager.instance.playerAccount.id) + 1).ToString();
             userIDs[count].text = AccountManager.instance.playerAccount.username;
             scores[count].text = tournament.scores.Find(x => x.key == AccountManager.instance.playerAccount.id).value.ToString();
             rankHighlights[count].enabled = true;
+            userIDs[count].transform.parent.parent.parent.gameObject.SetActive(true);
         }
         else if (count == 9 && tournament.scores.Count> 9)
         {
-            tenthUserRank.text = count.ToString();
+            tenthUserRank.text = (count + 1).ToString();
             userIDs[count].text = tournament.scores[count].userName;
             scores[count].text = tournament.scores[count].value.ToString();
+            userIDs[count].transform.parent.parent.parent.gameObject.SetActive(true);
         }
 
     }

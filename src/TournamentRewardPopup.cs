@@ -97,11 +97,12 @@ public class TournamentRewardPopup : BlastsPopup
                 // Infinite yoyo fade; it keeps running until a later DOKill on this image.
                 rankHighlights[i].DOFade(0f, 0.5f).SetLoops(-1, LoopType.Yoyo);
             }
-                
+
+            userIDs[i].transform.parent.gameObject.SetActive(true);
         }
 
-        // Rows past the filled count are hidden; unlike the history popup, filled rows are never
-        // re-activated here.
+        // Rows past the filled count are hidden; filled rows are shown again, as in the history
+        // popup.
         for (int i = count; i < 10; i++)
         {
             if (i == 9)
@@ -114,18 +115,20 @@ public class TournamentRewardPopup : BlastsPopup
 
         if (!existsInTop)
         {
-            // Zero-based index, so first place reads "0"; a player missing from the list gives
-            // "-1" and a null Find below.
-            tenthUserRank.text = tournament.scores.FindIndex(x => x.key == AccountManager.instance.playerAccount.id).ToString();
+            // Zero-based index, so one is added for the shown place; a player missing from the list
+            // gives a null Find below.
+            tenthUserRank.text = (tournament.scores.FindIndex(x => x.key == AccountManager.instance.playerAccount.id) + 1).ToString();
             userIDs[count].text = AccountManager.instance.playerAccount.username;
             scores[count].text = tournament.scores.Find(x => x.key == AccountManager.instance.playerAccount.id).value.ToString();
             rankHighlights[count].enabled = true;
+            userIDs[count].transform.parent.parent.parent.gameObject.SetActive(true);
         }
         else if (count == 9 && tournament.scores.Count > 9)
         {
-            tenthUserRank.text = count.ToString();
+            tenthUserRank.text = (count + 1).ToString();
             userIDs[count].text = tournament.scores[count].userName;
             scores[count].text = tournament.scores[count].value.ToString();
+            userIDs[count].transform.parent.parent.parent.gameObject.SetActive(true);
         }
 
     }

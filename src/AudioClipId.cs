@@ -1,0 +1,22 @@
+public enum AudioClipId
+{
+    Button,
+    ButtonClose,
+    ButtonPlay,
+    PopupOpen,
+    PopupClose,
+    TutorialSlide,
+    ShapeNewBlocks,
+    ShapePlaceValid,
+    ShapePlaceInvalid,
+    PieceGroupDespawnFX,
+    DoubleBlastFX,
+    MegaBlastFX,
+    EpicBlastFX,
+    LegendaryBlastFX,
+    LevelFailedFX,
+    JokereEquip,
+    JokerUnequip,
+    JokerFly,
+    JokerLand
+}

@@ -1,0 +1,5 @@
+public enum BlastOrientation
+{
+    Horizontal,
+    Vertical
+}

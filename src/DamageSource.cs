@@ -1,0 +1,5 @@
+public enum DamageSource
+{
+    Blast,
+    Drill
+}

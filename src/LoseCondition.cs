@@ -1,0 +1,5 @@
+public enum LoseCondition
+{
+    CannotMove,
+    Timeout
+}

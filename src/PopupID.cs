@@ -1,0 +1,15 @@
+public enum PopupID
+{
+    ErrorPopup,
+    GameFinishedPopup,
+    GetReadyPopup,
+    HowToPlayPopup,
+    JokerPopup,
+    LoseGamePopup,
+    PausePopup,
+    RateUsPopup,
+    SelectNamePopup,
+    StorePopup,
+    TournamentHistoryPopup,
+    TournamentRewardPopup
+}

@@ -1,0 +1,6 @@
+public enum ScreenID
+{
+    None,
+    MainLobby,
+    Gameplay
+}

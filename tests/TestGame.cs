@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the server stand-in on this machine and the game through the host, as a player would.
+public static class TestGame
+{
+    private static TournamentServer _server;
+
+    public static string StartServer(int tournamentSeconds = 86400, int minVersion = 1)
+    {
+        StopServer();
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        Constants.BASE_GAE_URL = "http://localhost:" + port + "/";
+        _server = new TournamentServer(Constants.BASE_GAE_URL, tournamentSeconds, minVersion);
+        _server.Start();
+        return Constants.BASE_GAE_URL;
+    }
+
+    public static void StopServer()
+    {
+        if (_server != null)
+        {
+            _server.Stop();
+            _server = null;
+        }
+    }
+
+    public static string NewPrefs()
+    {
+        return Path.Combine(Path.GetTempPath(), "blasts-prefs-" + Guid.NewGuid().ToString("N") + ".json");
+    }
+
+    // Boots the host on these PlayerPrefs and waits for the lobby.
+    public static void Boot(string prefs = null, bool waitForLobby = true)
+    {
+        Game.Boot(prefs ?? NewPrefs());
+        if (waitForLobby)
+        {
+            Assert.True(WaitFor(() => Screen("MainLobby")), "the lobby did not open:\n" + Game.Show());
+        }
+    }
+
+    // A server and a booted game with a fresh player.
+    public static void Start(int tournamentSeconds = 86400)
+    {
+        StartServer(tournamentSeconds);
+        Boot();
+    }
+
+    public static string Run(string command)
+    {
+        return Game.Run(command);
+    }
+
+    public static bool WaitFor(Func<bool> condition, float seconds = 15)
+    {
+        for (float waited = 0; waited < seconds; waited += 0.1f)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            Game.Wait(0.1f);
+        }
+        return condition();
+    }
+
+    public static bool Screen(string id)
+    {
+        return Game.All<BlastsScreen>().Any(s => s.gameObject.activeInHierarchy && s.id.ToString() == id);
+    }
+
+    public static bool Popup(string id)
+    {
+        return Game.All<BlastsPopup>().Any(p => p.gameObject.activeInHierarchy && p.id.ToString() == id);
+    }
+
+    public static string Text(string popupOrScreen, string name)
+    {
+        Component owner = Game.All<BlastsPopup>().Cast<Component>().Concat(Game.All<BlastsScreen>()).First(c => c.gameObject.name.StartsWith(popupOrScreen));
+        return owner.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.gameObject.name == name).text;
+    }
+
+    // Plays from the lobby to a running game: name (when asked), get ready, Play.
+    public static void StartRound(string name = "Ana")
+    {
+        Run("click Play");
+        if (WaitFor(() => Popup("SelectNamePopup"), 2))
+        {
+            Run("type Name " + name);
+            Game.Wait(0.1f);
+            Run("click LetsGo");
+            Assert.True(WaitFor(() => Popup("GetReadyPopup") && !Popup("SelectNamePopup")), Game.Show());
+        }
+        Assert.True(WaitFor(() => Popup("GetReadyPopup")), Game.Show());
+        Game.Wait(0.6f);
+        Run("click Play");
+        Assert.True(WaitFor(() => GameplayManager.instance.currentPhase == GameplayPhase.WaitingPlayerToMove && !Popup("GetReadyPopup")), Game.Show());
+    }
+}
