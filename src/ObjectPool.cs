@@ -30,7 +30,7 @@ public class ObjectPool : MonoBehaviour
         if (_pooledObjects.TryGetValue(objectType, out pooledList))
         {
             // Copies destroyed meanwhile (e.g. with their scene) are dropped.
-            pooledList.RemoveAll(pooledObject => pooledObject == null);
+            pooledList.RemoveAll(copy => copy == null);
             if (pooledList.Count > 0)
             {
                 GameObject pooledObject = pooledList[pooledList.Count - 1];

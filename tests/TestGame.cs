@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -106,5 +108,63 @@ public static class TestGame
         Game.Wait(0.6f);
         Run("click Play");
         Assert.True(WaitFor(() => GameplayManager.instance.currentPhase == GameplayPhase.WaitingPlayerToMove && !Popup("GetReadyPopup")), Game.Show());
+    }
+
+    // Lays the board from rows of text, top row first: '#' a regular piece, '.' empty.
+    public static void SetBoard(params string[] rows)
+    {
+        GameplayManager gameplay = GameplayManager.instance;
+        gameplay.ResetAndClearGrid();
+        for (int i = 0; i < rows.Length; i++)
+        {
+            for (int column = 0; column < rows[i].Length; column++)
+            {
+                if (rows[i][column] == '#')
+                {
+                    gameplay.CreateRegularPieceAtGridSlot(PieceColor.Purple, gameplay.GetGridSlot(rows.Length - 1 - i, column));
+                }
+            }
+        }
+        Game.Wait(0.05f);
+    }
+
+    // Puts these shapes in the spawners, in their first rotation, as the editor tools do.
+    public static void Spawn(params PieceGroupShape[] shapes)
+    {
+        List<PieceGroupMaster> masters = shapes.Select(s => PieceGroupMasterProvider.instance.GetPieceGroupMaster(s, Rotation.Rotation_0)).ToList();
+        bool spawned = false;
+        PieceGroupManager.instance.SpawnPrefixedPieceGroupBehaviours(masters, true, false, changed => spawned = true);
+        Assert.True(WaitFor(() => spawned, 3));
+    }
+
+    public static PieceGroupBehaviour Shape(int index)
+    {
+        return PieceGroupManager.instance.GetPieceGroupBehaviourList()[index];
+    }
+
+    // Drags the shape so that its top-left cell lands on (row, column), with the host's command.
+    public static void DragShape(PieceGroupBehaviour shape, float row, float column)
+    {
+        List<List<bool>> structure = shape.pieceGroupData.pieceGroupMaster.piecesStructure;
+        Vector3 from = shape.transform.position;
+        float x = column + structure[0].Count / 2f - 0.5f;
+        float y = row - structure.Count - 1;
+        Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, x, y));
+        Game.Wait(0.1f);
+    }
+
+    public static bool Has(int row, int column)
+    {
+        return GameplayManager.instance.GetGridSlot(row, column).HasRegularPiece();
+    }
+
+    public static bool Idle()
+    {
+        return GameplayManager.instance.currentPhase == GameplayPhase.WaitingPlayerToMove;
+    }
+
+    public static int Score()
+    {
+        return GameplayManager.instance.scoreController.score;
     }
 }
