@@ -322,7 +322,7 @@ public class LosingTests
         Game.Wait(0.6f);
         TestGame.Run("click Play");
         Assert.True(TestGame.WaitFor(() => TestGame.Idle()));
-        Game.Wait(1);
+        Game.Wait(4);
         Assert.Equal(GameplayPhase.WaitingPlayerToMove, GameplayManager.instance.currentPhase);
         Assert.False(TestGame.Popup("LoseGamePopup"));
     }

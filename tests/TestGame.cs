@@ -4,7 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -166,5 +168,49 @@ public static class TestGame
     public static int Score()
     {
         return GameplayManager.instance.scoreController.score;
+    }
+
+    // What the game printed while the action ran.
+    public static string Capture(Action action)
+    {
+        TextWriter console = Console.Out;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
+    }
+
+    // Another player, straight through the server's calls: joins the open tournament with a score.
+    public static string OtherPlayer(string name, int score)
+    {
+        using (HttpClient http = new HttpClient())
+        {
+            Func<string, JObject> get = path => JObject.Parse(http.GetStringAsync(Constants.BASE_GAE_URL + path).Result);
+            string id = (string)get("accounts/createGuestAccount")["account"]["id"];
+            get("accounts/selectaccountname?userId=" + id + "&name=" + name);
+            string tournament = (string)get("tournaments/signuptotournament?userId=" + id)["tournament"]["id"];
+            get("tournaments/reportscore?userId=" + id + "&tournamentId=" + tournament + "&score=" + score);
+            return tournament;
+        }
+    }
+
+    // Plays a round to the pause popup's Main lobby, reporting this score.
+    public static void PlayAndReport(int score)
+    {
+        StartRound();
+        GameplayManager.instance.scoreController.score = score;
+        Run("click Pause");
+        Game.Wait(0.6f);
+        Run("click MainLobby");
+        Game.Wait(0.6f);
+        Run("click Confirm");
+        Assert.True(WaitFor(() => Screen("MainLobby") && !Popup("PausePopup")), Game.Show());
     }
 }
