@@ -146,7 +146,7 @@ public static class Game
 
     private static string Send(string name, string method)
     {
-        foreach (GameObject go in AllObjects().Where(o => o.name == name))
+        foreach (GameObject go in AllObjects().Where(o => o.name == name).OrderBy(o => !o.activeInHierarchy))
         {
             foreach (Component c in go.GetComponents<Component>())
             {

@@ -13,7 +13,7 @@ namespace UnityEngine
         static List<GameObject> _pending = new List<GameObject>();
         static List<Coroutine> _routines = new List<Coroutine>();
         static List<InvokeTimer> _invokes = new List<InvokeTimer>();
-        static List<(Object obj, float at)> _destroys = new List<(Object, float)>();
+        static List<Object> _destroys = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         static int _suspend;
         static long _created;
@@ -64,7 +64,6 @@ namespace UnityEngine
             Time.unscaledDeltaTime = deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.unscaledTime += deltaTime;
             Input.NextFrame();
             if (_sceneOp != null && _sceneOp.progress < 0.9f) _sceneOp.progress = Math.Min(0.9f, _sceneOp.progress + 0.3f);
 
@@ -73,7 +72,7 @@ namespace UnityEngine
                 if (!mb._started && Running(mb))
                 {
                     mb._started = true;
-                    if (Call(mb, "Start") is IEnumerator e) StartRoutine(mb, e, null);
+                    Call(mb, "Start");
                 }
             foreach (MonoBehaviour mb in behaviours)
                 if (mb._started && Running(mb)) Call(mb, "Update");
@@ -109,12 +108,9 @@ namespace UnityEngine
                 }
             _routines.RemoveAll(c => c._done);
 
-            foreach (var d in _destroys.ToArray())
-                if (d.at <= Time.time)
-                {
-                    _destroys.Remove(d);
-                    DestroyNow(d.obj);
-                }
+            List<Object> destroys = _destroys;
+            _destroys = new List<Object>();
+            foreach (Object d in destroys) DestroyNow(d);
             _all.RemoveAll(go => go._destroyed);
 
             AsyncOperation op = _sceneOp;
@@ -127,12 +123,6 @@ namespace UnityEngine
             }
         }
 
-        public static void ApplicationPause(bool paused)
-        {
-            foreach (MonoBehaviour mb in Behaviours())
-                if (Running(mb)) Call(mb, "OnApplicationPause", paused);
-        }
-
         public static void ResetAll()
         {
             foreach (GameObject go in GetRootObjects()) DestroyNow(go);
@@ -140,13 +130,13 @@ namespace UnityEngine
             _pending = new List<GameObject>();
             _routines = new List<Coroutine>();
             _invokes = new List<InvokeTimer>();
-            _destroys = new List<(Object, float)>();
+            _destroys = new List<Object>();
             _sceneOp = null;
             _suspend = 0;
             isBuilding = false;
             quitRequested = false;
             activeSceneName = null;
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0;
+            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0;
             Time.timeScale = 1;
             Time.frameCount = 0;
             Input.Clear();
@@ -164,20 +154,29 @@ namespace UnityEngine
             return list;
         }
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        static MethodInfo FindMethod(Type type, string name)
         {
-            if (_methods.TryGetValue((type, name), out MethodInfo m)) return m;
-            for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (mi.Name == name && mi.GetParameters().Length <= 1) { m = mi; break; }
-            return _methods[(type, name)] = m;
+            if (!_methods.TryGetValue((type, name), out MethodInfo m))
+                _methods[(type, name)] = m = Find(type, name, mi => mi.GetParameters().Length == 0);
+            return m;
         }
 
-        internal static object Call(MonoBehaviour mb, string name, object arg = null)
+        internal static MethodInfo FindRoutine(Type type, string name) =>
+            Find(type, name, mi => mi.GetParameters().Length <= 1 && typeof(IEnumerator).IsAssignableFrom(mi.ReturnType));
+
+        static MethodInfo Find(Type type, string name, Predicate<MethodInfo> fits)
+        {
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (mi.Name == name && fits(mi)) return mi;
+            return null;
+        }
+
+        internal static object Call(MonoBehaviour mb, string name)
         {
             MethodInfo m = FindMethod(mb.GetType(), name);
             if (m == null) return null;
-            try { return m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg }); }
+            try { return m.Invoke(mb, null); }
             catch (TargetInvocationException e) { Report(e.InnerException); return null; }
         }
 
@@ -224,7 +223,7 @@ namespace UnityEngine
             else if (!want && mb._onEnabled)
             {
                 mb._onEnabled = false;
-                if (!go.activeInHierarchy) StopRoutines(mb, c => true);
+                if (!go.activeInHierarchy) StopRoutines(mb);
                 Call(mb, "OnDisable");
             }
         }
@@ -246,12 +245,12 @@ namespace UnityEngine
             go._keep = true;
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
+        internal static void ScheduleDestroy(Object obj)
         {
             if (obj == null || obj._destroyPending) return;
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
-            if (delay <= 0) obj._destroyPending = true;
-            _destroys.Add((obj, Time.time + Math.Max(0, delay)));
+            obj._destroyPending = true;
+            _destroys.Add(obj);
         }
 
         static void DestroyNow(Object obj)
@@ -281,14 +280,14 @@ namespace UnityEngine
 
         static void EndBehaviour(MonoBehaviour mb)
         {
-            StopRoutines(mb, c => true);
-            CancelInvokes(mb, null);
+            StopRoutines(mb);
+            CancelInvokes(mb);
             if (mb._go._prefab) return;
             if (mb._onEnabled) { mb._onEnabled = false; Call(mb, "OnDisable"); }
             if (mb._awoken) Call(mb, "OnDestroy");
         }
 
-        internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
             if (owner._destroyed || !owner._go.activeInHierarchy || owner._go._prefab)
@@ -296,16 +295,16 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine c = new Coroutine(owner, routine, method);
+            Coroutine c = new Coroutine(owner, routine);
             _routines.Add(c);
             c.Step();
             return c;
         }
 
-        internal static void StopRoutines(MonoBehaviour owner, Predicate<Coroutine> match)
+        static void StopRoutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in _routines)
-                if (c._owner == owner && match(c)) c._done = true;
+                if (c._owner == owner) c._done = true;
         }
 
         internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate)
@@ -314,14 +313,11 @@ namespace UnityEngine
             _invokes.Add(new InvokeTimer { owner = owner, method = method, at = Time.time + time, rate = rate, frame = Time.frameCount });
         }
 
-        internal static void CancelInvokes(MonoBehaviour owner, string method)
+        internal static void CancelInvokes(MonoBehaviour owner)
         {
             foreach (InvokeTimer t in _invokes)
-                if (t.owner == owner && (method == null || t.method == method)) t.done = true;
+                if (t.owner == owner) t.done = true;
         }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            _invokes.Exists(t => !t.done && t.owner == owner && t.method == method);
 
         class InvokeTimer
         {
@@ -355,14 +351,12 @@ namespace UnityEngine
                     {
                         ct.position = st.position;
                         ct._ls = Transform.Div(st.lossyScale, parent.lossyScale);
-                        ct.rotation = st.rotation;
                     }
                 }
                 else
                 {
                     ct._lp = st.position;
                     ct._ls = st.lossyScale;
-                    ct._lr = st.rotation;
                 }
             }
             finally { Resume(); }
@@ -371,7 +365,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            GameObject dst = new GameObject(src.name) { layer = src.layer, tag = src.tag, _active = src._active };
+            GameObject dst = new GameObject(src.name) { layer = src.layer, _active = src._active };
             map[src] = dst;
             foreach (Component c in src._components)
             {
@@ -466,15 +460,14 @@ namespace UnityEngine
     public class Coroutine : YieldInstruction
     {
         internal MonoBehaviour _owner;
-        internal IEnumerator _root;
-        internal string _method;
+        readonly IEnumerator _root;
         internal bool _done, _atEndOfFrame;
         internal int _frame;
         object _wait;
         float _until;
         Coroutine _waiter;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator root, string method) { _owner = owner; _root = root; _method = method; }
+        internal Coroutine(MonoBehaviour owner, IEnumerator root) { _owner = owner; _root = root; }
 
         internal bool Waiting()
         {
@@ -503,7 +496,7 @@ namespace UnityEngine
                 return;
             }
             object y = _root.Current;
-            if (y is IEnumerator nested && !(y is CustomYieldInstruction)) y = EngineRunner.StartRoutine(_owner, nested, null);
+            if (y is IEnumerator nested && !(y is CustomYieldInstruction)) y = EngineRunner.StartRoutine(_owner, nested);
             if (y is Coroutine child) child._waiter = this;
             if (y is WaitForSeconds w) _until = Time.time + w._seconds;
             if (y is WaitForEndOfFrame) _atEndOfFrame = true;

@@ -91,7 +91,19 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null)
         {
             IsInitialized = true;
-            onInitComplete?.Invoke();
+            Later(() => onInitComplete?.Invoke());
+        }
+
+        // The SDK answers asynchronously: callbacks run on the next frame.
+        private static void Later(Action action)
+        {
+            Action once = null;
+            once = () =>
+            {
+                EngineRunner.onFrame -= once;
+                action();
+            };
+            EngineRunner.onFrame += once;
         }
 
         public static void ActivateApp()
@@ -107,11 +119,12 @@ namespace Facebook.Unity
                 Permissions = (permissions ?? Enumerable.Empty<string>()).ToList()
             };
             Debug.Log("Facebook: logged in as " + _user["name"] + " (" + string.Join(", ", AccessToken.CurrentAccessToken.Permissions) + ")");
-            callback?.Invoke(new Result(new Dictionary<string, object>
+            Result result = new Result(new Dictionary<string, object>
             {
                 { "user_id", UserId }, { "access_token", AccessToken.CurrentAccessToken.TokenString },
                 { "granted_permissions", AccessToken.CurrentAccessToken.Permissions.ToList<object>() }
-            }));
+            });
+            Later(() => callback?.Invoke(result));
         }
 
         public static void LogOut()
@@ -127,7 +140,7 @@ namespace Facebook.Unity
             }
             if (!IsLoggedIn)
             {
-                callback(Error("An active access token must be used to query information about the current user."));
+                Later(() => callback(Error("An active access token must be used to query information about the current user.")));
                 return;
             }
             string[] parts = query.TrimStart('/').Split('?');
@@ -181,24 +194,26 @@ namespace Facebook.Unity
             {
                 data["data"] = new List<object>();
             }
-            callback(new Result(data));
+            Later(() => callback(new Result(data)));
         }
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null,
             FacebookDelegate<IShareResult> callback = null)
         {
             Debug.Log("Facebook: shared " + contentURL + " \"" + contentTitle + "\"");
-            callback?.Invoke(new Result(new Dictionary<string, object> { { "postId", UserId + "_" + Hash(contentURL + contentTitle) } }));
+            Result result = new Result(new Dictionary<string, object> { { "postId", UserId + "_" + Hash(contentURL + contentTitle) } });
+            Later(() => callback?.Invoke(result));
         }
 
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
             int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
             Debug.Log("Facebook: app request \"" + title + "\": " + message);
-            callback?.Invoke(new Result(new Dictionary<string, object>
+            Result result = new Result(new Dictionary<string, object>
             {
                 { "request", Hash(message + data + title).ToString() }, { "to", (to ?? Enumerable.Empty<string>()).ToList<object>() }
-            }));
+            });
+            Later(() => callback?.Invoke(result));
         }
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)

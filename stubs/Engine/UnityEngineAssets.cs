@@ -6,13 +6,7 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type);
-            so.name = "";
-            return so;
-        }
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T { name = "" };
     }
 
     public class TextAsset : Object
@@ -26,7 +20,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
         public static void Register(string path, Object asset) => _assets[path] = asset;
         public static Object Load(string path) => _assets.TryGetValue(path, out Object o) ? o : null;
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 
     public class Material : Object
@@ -37,7 +30,7 @@ namespace UnityEngine
         public bool HasProperty(string property) => property == "_Color";
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+    public enum TextureFormat { RGBA32 = 4, DXT1 = 10 }
 
     public class Texture2D : Object
     {
@@ -46,22 +39,17 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.format = format;
             name = "";
         }
         public int width { get; }
         public int height { get; }
-        public TextureFormat format { get; }
         internal byte[] _bytes;
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, name = "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = "" };
     }
 
     public class Renderer : Component
@@ -97,10 +85,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        [NonSerialized] bool _playing;
-        public bool isPlaying => _playing;
-        public void Play() { _playing = true; }
-        public void Stop() { _playing = false; }
+        public void Play() { }
+        public void Stop() { }
     }
 
     public class AudioClip : Object { }
@@ -109,19 +95,14 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1;
-        public bool mute, loop;
-        [NonSerialized] bool _playing;
-        public bool isPlaying => _playing;
-        public void Play() { _playing = clip != null; }
+        public void Play() { }
         public void PlayOneShot(AudioClip shot) { }
-        public void Stop() { _playing = false; }
+        public void Stop() { }
     }
 
     public class Camera : Behaviour
     {
         public float orthographicSize = 5;
-        public bool orthographic = true;
-        public Color backgroundColor = Color.black;
         public static Camera main
         {
             get
@@ -147,8 +128,6 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => Linear(t0, v0, t1, v1);
         public float Evaluate(float time)
         {
             if (keys.Length == 0) return 0;

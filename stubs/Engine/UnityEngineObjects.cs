@@ -23,21 +23,12 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().Name + ")";
 
-        public static void Destroy(Object obj) => EngineRunner.ScheduleDestroy(obj, 0);
-        public static void Destroy(Object obj, float t) => EngineRunner.ScheduleDestroy(obj, t);
+        public static void Destroy(Object obj) => EngineRunner.ScheduleDestroy(obj);
         public static void DontDestroyOnLoad(Object target) => EngineRunner.KeepOnLoad(target);
         public static T Instantiate<T>(T original) where T : Object => EngineRunner.Clone(original, null, true);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => EngineRunner.Clone(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             EngineRunner.Clone(original, parent, worldPositionStays);
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (GameObject go in EngineRunner.LiveObjects())
-                if (go.activeInHierarchy)
-                    foreach (Component c in go._components)
-                        if (c is T t) return t;
-            return null;
-        }
     }
 
     public sealed class GameObject : Object
@@ -47,7 +38,6 @@ namespace UnityEngine
         [NonSerialized] internal long _order;
         [NonSerialized] internal Transform _transform;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name)
@@ -66,7 +56,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !_destroyed && (_transform._parent == null || _transform._parent._go.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -91,11 +80,6 @@ namespace UnityEngine
             foreach (Component c in _components) if (c is T t) return t;
             return default;
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in _components) if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
         public T[] GetComponents<T>()
         {
             List<T> list = new List<T>();
@@ -119,15 +103,6 @@ namespace UnityEngine
             foreach (Component c in go._components) if (c is T t) list.Add(t);
             foreach (Transform child in go._transform._children) Collect(child._go, includeInactive, list);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = _transform; t != null; t = t._parent)
-            {
-                T c = t._go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
     }
 
     public class Component : Object
@@ -136,15 +111,10 @@ namespace UnityEngine
         public GameObject gameObject => _go;
         public Transform transform => _go._transform;
         public override string name { get => _go.name; set => _go.name = value; }
-        public string tag { get => _go.tag; set => _go.tag = value; }
-        public bool CompareTag(string t) => _go.tag == t;
         public T GetComponent<T>() => _go.GetComponent<T>();
-        public Component GetComponent(Type type) => _go.GetComponent(type);
         public T[] GetComponents<T>() => _go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => _go.GetComponentInParent<T>();
-        public T AddComponent<T>() where T : Component => _go.AddComponent<T>();
     }
 
     public class Behaviour : Component
@@ -160,7 +130,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour) EngineRunner.Refresh(_go, false);
             }
         }
-        public bool isActiveAndEnabled => _enabled && _go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -169,25 +138,18 @@ namespace UnityEngine
 
         public static void print(object message) => Debug.Log(message);
 
-        public Coroutine StartCoroutine(IEnumerator routine) => EngineRunner.StartRoutine(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => EngineRunner.StartRoutine(this, routine);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            System.Reflection.MethodInfo m = EngineRunner.FindMethod(GetType(), methodName);
+            System.Reflection.MethodInfo m = EngineRunner.FindRoutine(GetType(), methodName);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
-            return EngineRunner.StartRoutine(this, (IEnumerator)m.Invoke(this, args), methodName);
+            return EngineRunner.StartRoutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
         }
-        public void StopCoroutine(Coroutine routine) => EngineRunner.StopRoutines(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => EngineRunner.StopRoutines(this, c => c._root == routine);
-        public void StopCoroutine(string methodName) => EngineRunner.StopRoutines(this, c => c._method == methodName);
-        public void StopAllCoroutines() => EngineRunner.StopRoutines(this, c => true);
 
         public void Invoke(string methodName, float time) => EngineRunner.AddInvoke(this, methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineRunner.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => EngineRunner.CancelInvokes(this, null);
-        public void CancelInvoke(string methodName) => EngineRunner.CancelInvokes(this, methodName);
-        public bool IsInvoking(string methodName) => EngineRunner.IsInvoking(this, methodName);
+        public void CancelInvoke() => EngineRunner.CancelInvokes(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -200,54 +162,27 @@ namespace UnityEngine
         public Vector3 localPosition { get => _lp; set => _lp = value; }
         public Vector3 localScale { get => _ls; set => _ls = value; }
         public Quaternion localRotation { get => _lr; set => _lr = value; }
-        public Vector3 localEulerAngles { get => _lr.eulerAngles; set => _lr = Quaternion.Euler(value); }
         public Vector3 lossyScale => _parent == null ? _ls : Vector3.Scale(_parent.lossyScale, _ls);
         public Vector3 position
         {
             get => _parent == null ? _lp : _parent.position + Vector3.Scale(_parent.lossyScale, _lp);
             set => _lp = _parent == null ? value : Div(value - _parent.position, _parent.lossyScale);
         }
-        public Quaternion rotation
-        {
-            get => _parent == null ? _lr : _parent.rotation * _lr;
-            set
-            {
-                if (_parent == null) { _lr = value; return; }
-                Quaternion p = _parent.rotation;
-                _lr = new Quaternion(-p.x, -p.y, -p.z, p.w) * value;
-            }
-        }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         internal static float D(float a, float b) => b == 0 ? 0 : a / b;
         internal static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(D(a.x, b.x), D(a.y, b.y), D(a.z, b.z));
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
         public IEnumerator GetEnumerator() => new List<Transform>(_children).GetEnumerator();
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(Math.Clamp(index, 0, _parent._children.Count), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t._parent) if (t == p) return true;
-            return false;
-        }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if ((object)p == _parent) return;
-            if (p != null && p.IsChildOf(this)) throw new InvalidOperationException("SetParent would make a loop");
+            for (Transform t = p; t != null; t = t._parent)
+                if (t == this) throw new InvalidOperationException("SetParent would make a loop");
             Vector3 pos = position, scale = lossyScale;
-            Quaternion rot = rotation;
             _parent?._children.Remove(this);
             _parent = p;
             p?._children.Add(this);
@@ -255,7 +190,6 @@ namespace UnityEngine
             {
                 position = pos;
                 _ls = _parent == null ? scale : Div(scale, _parent.lossyScale);
-                rotation = rot;
             }
             EngineRunner.Refresh(_go, true);
         }
@@ -274,6 +208,5 @@ namespace UnityEngine
             get => new Vector2(_lp.x, _lp.y);
             set => _lp = new Vector3(value.x, value.y, _lp.z);
         }
-        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
     }
 }

@@ -10,14 +10,11 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
     }
 
     public static class Debug
@@ -27,7 +24,6 @@ namespace UnityEngine
         public static void Log(object message) => Write("", message);
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
     }
 
     public static class Screen
@@ -36,7 +32,7 @@ namespace UnityEngine
         public static int height = 1920;
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11 }
 
     public static class Application
     {
@@ -65,7 +61,6 @@ namespace UnityEngine
         class Store
         {
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
         }
         static string _path = "playerprefs.json";
@@ -83,21 +78,16 @@ namespace UnityEngine
             }
         }
 
-        public static void Save() => File.WriteAllText(_path, JsonSerializer.Serialize(S, new JsonSerializerOptions { WriteIndented = true }));
-        static void Remove(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
+        static void Save() => File.WriteAllText(_path, JsonSerializer.Serialize(S, new JsonSerializerOptions { WriteIndented = true }));
+        static void Remove(string key) { S.ints.Remove(key); S.strings.Remove(key); }
 
         public static int GetInt(string key, int defaultValue = 0) => S.ints.TryGetValue(key, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => S.floats.TryGetValue(key, out float v) ? v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => S.strings.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { Remove(key); S.floats[key] = value; Save(); }
         public static void SetString(string key, string value) { Remove(key); S.strings[key] = value; Save(); }
-        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
-        public static void DeleteKey(string key) { Remove(key); Save(); }
-        public static void DeleteAll() { _store = new Store(); Save(); }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Input
     {
@@ -110,17 +100,14 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static string lastLabel;
-        public static void Label(Rect position, string text) { lastLabel = text; }
+        static string _lastText;
+        public static void Label(Rect position, string text) { _lastText = text; }
     }
 
     public struct LayerMask
     {
         static readonly Dictionary<string, int> _layers = new Dictionary<string, int>
         { ["Default"] = 0, ["TransparentFX"] = 1, ["Ignore Raycast"] = 2, ["Water"] = 4, ["UI"] = 5 };
-        public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
@@ -154,8 +141,7 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        public const int AllLayers = -1;
-        public static Collider2D[] OverlapPointAll(Vector2 point) => OverlapPointAll(point, AllLayers);
+        public static Collider2D[] OverlapPointAll(Vector2 point) => OverlapPointAll(point, -1);
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask) =>
             OverlapPointAll(point, layerMask, float.NegativeInfinity, float.PositiveInfinity);
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask, float minDepth, float maxDepth)
@@ -176,8 +162,6 @@ namespace UnityEngine
             }
             return hits.OrderBy(h => h.transform.position.z).ToArray();
         }
-        public static Collider2D OverlapPoint(Vector2 point) => OverlapPoint(point, AllLayers);
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) => OverlapPointAll(point, layerMask).FirstOrDefault();
     }
 
     public class AsyncOperation : YieldInstruction

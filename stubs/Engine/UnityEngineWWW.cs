@@ -1,7 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm: real HTTP requests through HttpClient, polled by coroutines.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -12,28 +11,14 @@ namespace UnityEngine
     {
         readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public Dictionary<string, string> headers =>
-            new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" };
-        public byte[] data
-        {
-            get
-            {
-                StringBuilder sb = new StringBuilder();
-                foreach (KeyValuePair<string, string> f in _fields)
-                    sb.Append(sb.Length > 0 ? "&" : "").Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
-                return Encoding.UTF8.GetBytes(sb.ToString());
-            }
-        }
     }
 
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         readonly Task<(byte[] body, string error)> _task;
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -69,6 +54,5 @@ namespace UnityEngine
         {
             if (texture != null) texture._bytes = bytes;
         }
-        public void Dispose() { }
     }
 }
