@@ -150,10 +150,11 @@ public static class Game
         {
             foreach (Component c in go.GetComponents<Component>())
             {
-                MethodInfo m = c.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
+                MethodInfo m = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                    .FirstOrDefault(mi => mi.Name == method && mi.GetParameters().All(p => p.IsOptional));
                 if (m != null)
                 {
-                    object result = m.Invoke(c, null);
+                    object result = m.Invoke(c, m.GetParameters().Select(p => p.DefaultValue).ToArray());
                     return result == null ? "" : Describe(result);
                 }
             }

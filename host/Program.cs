@@ -35,8 +35,9 @@ public static class Program
 
         while (!EngineRunner.quitRequested)
         {
+            // One command a frame, so that the game sees each before the next.
             string command;
-            while (!EngineRunner.quitRequested && commands.TryTake(out command))
+            if (commands.TryTake(out command))
             {
                 Game.Run(command);
             }

@@ -149,14 +149,7 @@ public class PlacingTests : IClassFixture<RoundFixture>
     [Fact]
     public void AShapeThatFitsNowhereIsGreyed()
     {
-        // A free cell only where row + column is a multiple of three: no two free cells touch.
-        string[] board = new string[10];
-        for (int i = 0; i < 10; i++)
-        {
-            int row = 9 - i;
-            board[i] = new string(Enumerable.Range(0, 10).Select(column => (row + column) % 3 == 0 ? '.' : '#').ToArray());
-        }
-        TestGame.SetBoard(board);
+        TestGame.SetSparseBoard();
         TestGame.Spawn(PieceGroupShape.Single, PieceGroupShape.Square2, PieceGroupShape.Single);
 
         TestGame.DragShape(TestGame.Shape(0), 0, 0);
@@ -240,13 +233,7 @@ public class LosingTests
 {
     private static void LoseWithScore()
     {
-        string[] board = new string[10];
-        for (int i = 0; i < 10; i++)
-        {
-            int row = 9 - i;
-            board[i] = new string(Enumerable.Range(0, 10).Select(column => (row + column) % 3 == 0 ? '.' : '#').ToArray());
-        }
-        TestGame.SetBoard(board);
+        TestGame.SetSparseBoard();
         TestGame.Spawn(PieceGroupShape.Single, PieceGroupShape.Square2, PieceGroupShape.Line2);
         TestGame.DragShape(TestGame.Shape(0), 0, 0);
         Assert.True(TestGame.WaitFor(() => GameplayManager.instance.currentPhase == GameplayPhase.GameLost));

@@ -130,6 +130,18 @@ public static class TestGame
         Game.Wait(0.05f);
     }
 
+    // A free cell only where row + column is a multiple of three: no two free cells touch, no line is full.
+    public static void SetSparseBoard()
+    {
+        string[] board = new string[10];
+        for (int i = 0; i < 10; i++)
+        {
+            int row = 9 - i;
+            board[i] = new string(Enumerable.Range(0, 10).Select(column => (row + column) % 3 == 0 ? '.' : '#').ToArray());
+        }
+        SetBoard(board);
+    }
+
     // Puts these shapes in the spawners, in their first rotation, as the editor tools do.
     public static void Spawn(params PieceGroupShape[] shapes)
     {
