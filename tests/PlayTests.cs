@@ -322,22 +322,11 @@ public class JokerTests
         return AccountManager.instance.GetPowerupAmount(PowerupType.Joker);
     }
 
-    private static void ToGetReady()
-    {
-        TestGame.Start();
-        TestGame.Run("click Play");
-        Assert.True(TestGame.WaitFor(() => TestGame.Popup("SelectNamePopup")));
-        TestGame.Run("type Name Jo");
-        Game.Wait(0.1f);
-        TestGame.Run("click LetsGo");
-        Assert.True(TestGame.WaitFor(() => TestGame.Popup("GetReadyPopup") && !TestGame.Popup("SelectNamePopup")));
-        Game.Wait(0.6f);
-    }
-
     [Fact]
     public void TheAdButtonStartsWithThreeJokers_AJokerTappedOnACellResolvesItsBlasts_PressingAgainCancels()
     {
-        ToGetReady();
+        TestGame.Start();
+        TestGame.ToGetReady("Jo");
         TestGame.Run("click AdJokers");
         Assert.True(TestGame.WaitFor(() => TestGame.Idle() && !TestGame.Popup("GetReadyPopup")));
         Assert.Equal(3, Jokers());
@@ -366,7 +355,8 @@ public class JokerTests
     [Fact]
     public void WithNoJokersTheButtonPlaysAnAdAndAddsOne()
     {
-        ToGetReady();
+        TestGame.Start();
+        TestGame.ToGetReady("Jo");
         TestGame.Run("click Play");
         Assert.True(TestGame.WaitFor(() => TestGame.Idle() && !TestGame.Popup("GetReadyPopup")));
         Assert.Equal(0, Jokers());

@@ -95,8 +95,8 @@ public static class TestGame
         return owner.GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).First(t => t.gameObject.name == name).text;
     }
 
-    // Plays from the lobby to a running game: name (when asked), get ready, Play.
-    public static void StartRound(string name = "Ana")
+    // From the lobby to the get-ready popup: Play, then the name when asked.
+    public static void ToGetReady(string name = "Ana")
     {
         Run("click Play");
         if (WaitFor(() => Popup("SelectNamePopup"), 2))
@@ -108,6 +108,12 @@ public static class TestGame
         }
         Assert.True(WaitFor(() => Popup("GetReadyPopup")), Game.Show());
         Game.Wait(0.6f);
+    }
+
+    // Plays from the lobby to a running game: name (when asked), get ready, Play.
+    public static void StartRound(string name = "Ana")
+    {
+        ToGetReady(name);
         Run("click Play");
         Assert.True(WaitFor(() => GameplayManager.instance.currentPhase == GameplayPhase.WaitingPlayerToMove && !Popup("GetReadyPopup")), Game.Show());
     }
