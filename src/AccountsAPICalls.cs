@@ -37,7 +37,7 @@ public class AccountsAPICalls
         ServerAPICaller.Instance.StartBaseAPICall(
 
             Constants.URL_ACCOUNT_API + "selectaccountname?userId=" + AccountManager.instance.playerAccount.id +
-            "&name=" + username,
+            "&name=" + Uri.EscapeDataString(username),
 
             null,
             null,

@@ -14,7 +14,7 @@ public class ErrorPopup : BlastsPopup
         // Killing earlier tweens keeps repeated shows from stacking extra spin loops or scale
         // tweens.
         panel.DOKill();
-        fillImage.DOKill();
+        fillImage.transform.DOKill();
         panel.localScale = Vector3.zero;
         // Incremental loop adds 30 degrees every 0.5 s forever, a steady 60 degrees per second
         // spin until DOKill.

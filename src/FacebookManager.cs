@@ -293,14 +293,14 @@ public class FacebookManager : MonoBehaviour
     {
         print("UserData JSON: " + response);
         Debug.Log("RawResult: " + response.RawResult);
-        FBUnitySDKGetUserDataParser(response.RawResult);
+        FBUnitySDKGetUserDataParser(string.IsNullOrEmpty(response.Error) ? response.RawResult : null);
     }
 
     void FBUnitySDKGetUserDataParser(string response)
     {
 
-        // Any non-empty raw response counts as received data, even an error body; no field is
-        // parsed into the user data members.
+        // Any non-empty raw response counts as received data; an error answer arrives here empty.
+        // No field is parsed into the user data members.
         if (string.IsNullOrEmpty(response))
         {
             facebookDataReceived = false;

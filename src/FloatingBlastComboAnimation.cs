@@ -45,7 +45,7 @@ public class FloatingBlastComboAnimation : MonoBehaviour {
 		foreach (var spriteRenderer in spriteRenderers) {
 			spriteRenderer.DOFade(0, duration).SetEase(Ease.InCubic).SetDelay(initialDelay);
 		}
-		transform.DOLocalMoveY(transform.position.y + verticalMovement, duration, false).SetEase(Ease.OutCubic).SetDelay(initialDelay);
+		transform.DOLocalMoveY(transform.localPosition.y + verticalMovement, duration, false).SetEase(Ease.OutCubic).SetDelay(initialDelay);
 		// Fires as the fade and rise finish; the grow-in fills the initial delay before them.
 		DOVirtual.DelayedCall(duration + initialDelay, () => {
 			_onComplete?.Invoke();

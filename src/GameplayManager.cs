@@ -102,8 +102,8 @@ public class GameplayManager : MonoBehaviour {
 
     void Update () {
         // Set inside the lose-condition check. Handled here once: the held group goes back to the
-        // spawner before the loss flow, the GameLost check stops it repeating, and LoadLevel clears
-        // it for the next round.
+        // spawner before the loss flow, the GameLost check stops it repeating, and LoadLevel and
+        // ContinueLostGame clear it for the next or continued round.
         if (_isTimeout && _currentPhase != GameplayPhase.GameLost) {
             _isTimeout = false;
             PieceGroupManager.instance.ReturnPieceGroupToSpawner();
@@ -653,6 +653,7 @@ public class GameplayManager : MonoBehaviour {
         // then resumes at the loop end, which spawns pieces again.
         ResetPlacedPiecesToPossibleMoves();
         _gameplayScreen.SetInteractableJokerButton(true);
+        _isTimeout = false;
 
         Phase_LastLoopPhase();
     }

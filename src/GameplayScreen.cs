@@ -83,8 +83,8 @@ public class GameplayScreen : BlastsScreen
 
         // Registration deregisters first, so repeated Show calls do not double-subscribe handlers.
         RegisterToGameplayGUIEvents();
-        // This handler is added on every Show but removed only in OnDestroy, so each extra Show
-        // adds another subscription.
+        // Removed before it is added, so each extra Show keeps a single subscription.
+        AccountManager.instance.onPowerupsAmountChanged -= RefreshJokersLabel;
         AccountManager.instance.onPowerupsAmountChanged += RefreshJokersLabel;
     }
 

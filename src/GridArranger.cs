@@ -16,8 +16,11 @@ public class GridArranger : MonoBehaviour
     [ContextMenu("Arrange grid")]
     public void ArrangeGrid()
     {
-        // Every call adds another full set of slots, so calling it twice doubles the child count.
-        SpawnRequiredSlots();
+        // Slots are spawned on the first call only; later calls lay the existing ones again.
+        if (transform.childCount == 0)
+        {
+            SpawnRequiredSlots();
+        }
 
         int counter = 0;
         // Walks all children, including any that existed before the call, in sibling order.

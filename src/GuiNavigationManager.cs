@@ -223,12 +223,13 @@ public class GuiNavigationManager : MonoBehaviour
     public void ReturnToPreviousScreen(List<ScreenID> exceptions)
     {
         // Listing a Stack enumerates top first, and rebuilding a Stack from a list pushes in
-        // order, so the rebuilt stack's order is inverted.
+        // order, so the list is reversed first to keep the top on top.
         List<ScreenID> newStack = new List<ScreenID>(_screenStack);
         foreach (ScreenID exception in exceptions)
         {
             newStack.RemoveAll((obj) => obj == exception);
         }
+        newStack.Reverse();
         _screenStack = new Stack<ScreenID>(newStack);
         ReturnToPreviousScreen();
     }

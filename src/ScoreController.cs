@@ -39,7 +39,7 @@ public class ScoreController : MonoBehaviour
     public void Init()
     {
         score = 0;
-        onScoreEarned.Invoke();
+        onScoreEarned.SafeInvoke();
 
         DeregisterToEvents();
         RegisterToEvents();

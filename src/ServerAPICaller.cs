@@ -39,8 +39,8 @@ public class ServerAPICaller : MonoBehaviour
 		string MethodURL = Constants.BASE_GAE_URL + APIMethodName;
 		Debug.Log(MethodURL);
 		ongoingRequests++;
+		using (var apiCall = (Request != null && header != null) ? new WWW(MethodURL, Request, header) : new WWW(MethodURL))
 		{
-			var apiCall = (Request != null && header != null) ? new WWW(MethodURL, Request, header) : new WWW(MethodURL);
 		
 			yield return apiCall;
 

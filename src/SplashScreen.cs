@@ -183,7 +183,8 @@ public class SplashScreen : MonoBehaviour
 
         }
         
-        do { yield return new WaitForEndOfFrame(); } while (pendingServerAnswers > 0);
+        // A failed login or guest account keeps the game on the no-internet panel.
+        do { yield return new WaitForEndOfFrame(); } while (pendingServerAnswers > 0 || noInternetPanel.activeSelf);
 
         Purchaser.Instance.InitializePurchasing();
 

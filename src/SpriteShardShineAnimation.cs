@@ -52,8 +52,8 @@ public class SpriteShardShineAnimation : MonoBehaviour
             if (remainingFirstTweens <= 0 && !_canceled)
             {
                 // StopAnimation sets _canceled, which blocks the restart; a delayed call that is
-                // already scheduled is not killed by DOKill on the renderer.
-                DOVirtual.DelayedCall(fadeOutStaticDuration, delegate { PlayAnimation(); });
+                // already scheduled is not killed by DOKill on the renderer, so it checks again.
+                DOVirtual.DelayedCall(fadeOutStaticDuration, delegate { if (!_canceled) PlayAnimation(); });
             }
         };
 
@@ -78,6 +78,7 @@ public class SpriteShardShineAnimation : MonoBehaviour
         _canceled = true;
 
         mySpriteRenderer.DOKill();
+        mySpriteRenderer.transform.DOKill();
         // Leaves the sprite fully transparent at unit scale, ready for the next PlayAnimation.
         mySpriteRenderer.color = new Color(1, 1, 1, 0);
         mySpriteRenderer.transform.localScale = Vector3.one;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Tournament record; the dates are tick strings so they survive JsonUtility-style serialization,
-/// which has no DateTime support.
+/// Tournament record; the dates are strings of Unix-epoch milliseconds, as the server sends them,
+/// so they survive JsonUtility-style serialization, which has no DateTime support.
 /// </summary>
 [Serializable]
 public class Tournament 
@@ -17,27 +17,26 @@ public class Tournament
 
     public DateTime GetStartingDate()
     {
-        return new DateTime(long.Parse(startingDate_Ticks));
+        return FromMillisecondsSinceUnixEpoch(long.Parse(startingDate_Ticks));
     }
 
     public void SetStartingDate(DateTime dateTime)
     {
-        startingDate_Ticks = dateTime.Ticks.ToString();
+        startingDate_Ticks = new DateTimeOffset(dateTime).ToUnixTimeMilliseconds().ToString();
     }
 
     public DateTime GetEndingDate()
     {
-        return new DateTime(long.Parse(endingDate_Ticks));
+        return FromMillisecondsSinceUnixEpoch(long.Parse(endingDate_Ticks));
     }
 
     public void SetEndingDate(DateTime dateTime)
     {
-        endingDate_Ticks = dateTime.Ticks.ToString();
+        endingDate_Ticks = new DateTimeOffset(dateTime).ToUnixTimeMilliseconds().ToString();
     }
 
     /// <summary>
-    /// The stored value is read as Unix-epoch milliseconds here but as .NET ticks in GetEndingDate,
-    /// so only one reading can match a given value.
+    /// The stored value is read as Unix-epoch milliseconds, as GetEndingDate reads it.
     /// </summary>
     public bool IsTournamentClosed()
     {

@@ -195,4 +195,35 @@ public class BoardTests : IClassFixture<BoardFixture>
         Assert.Equal(6 + 20, score.score);
         Assert.True(TestGame.WaitFor(() => !_gameplay.GetGridSlot(4, 7).pieces.Any(), 5));
     }
+
+    [Fact]
+    public void AComboRisesByItsMovementUnderAMovedParent()
+    {
+        Transform pool = _gameplay.scoreController.objectPool.transform;
+        pool.position = new Vector3(0, 3, 0);
+        try
+        {
+            _gameplay.scoreController.ShowComboAt(2, new Vector3(4, 4, 0));
+            Transform combo = pool.GetComponentsInChildren<FloatingBlastComboAnimation>().Single().transform;
+            Game.Wait(1);
+            Assert.Equal(5f, combo.position.y, 3);
+        }
+        finally
+        {
+            pool.position = Vector3.zero;
+        }
+    }
+}
+
+public class ScoreBeforeAnyRoundTests
+{
+    [Fact]
+    public void InitBeforeTheFirstRoundStillCountsThePlacedCells()
+    {
+        TestGame.Start();
+        GameplayManager gameplay = GameplayManager.instance;
+        gameplay.scoreController.Init();
+        gameplay.OnPieceGroupPutInGrid(new List<PieceAuxiliarData> { new PieceAuxiliarData { pieceType = PieceType.Regular, pieceColor = PieceColor.Blue, gridSlot = gameplay.gridSlotBehaviourList[0], multiplier = 1 } });
+        Assert.Equal(1, gameplay.scoreController.score);
+    }
 }

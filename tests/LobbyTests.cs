@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Advertisements;
@@ -124,6 +127,38 @@ public class HistoryTests
         Assert.Equal("Ana", popup.userIDs[9].text);
         Assert.Equal("11", popup.tenthUserRank.text);
         Assert.Equal("P9", popup.userIDs[0].text);
+
+        popup.OnClickViewTournamentResults(Ranking(AccountManager.instance.playerAccount.id, 150));
+        Assert.True(popup.userIDs[9].gameObject.activeInHierarchy);
+        Assert.Equal("P1", popup.userIDs[9].text);
+        Assert.Equal("10", popup.tenthUserRank.text);
+        Assert.True(popup.rankHighlights[0].enabled);
+    }
+
+    // Ten other players scoring 100 to 109, and the player with this score
+    public static Tournament Ranking(string playerId, int score)
+    {
+        Tournament tournament = new Tournament { id = "1001", gridType = 1, scores = new List<Tuple>() };
+        for (int i = 0; i < 10; i++)
+        {
+            tournament.scores.Add(new Tuple { key = "other" + i, value = 100 + i, userName = "P" + i });
+        }
+        tournament.scores.Add(new Tuple { key = playerId, value = score, userName = "Ana" });
+        return tournament;
+    }
+
+    [Fact]
+    public void ATournamentEndIsKeptAsTheServerSendsIt_AndItIsClosedOnceItHasPassed()
+    {
+        Tournament tournament = new Tournament();
+        DateTime end = DateTime.UtcNow.AddMinutes(-1);
+        tournament.SetEndingDate(end);
+        Assert.True(tournament.IsTournamentClosed());
+        Assert.Equal(end.Ticks / 10000, tournament.GetEndingDate().Ticks / 10000);
+
+        tournament.SetEndingDate(DateTime.UtcNow.AddHours(1));
+        Assert.False(tournament.IsTournamentClosed());
+        Assert.InRange(tournament.GetRemainingSeconds(), 3590, 3600);
     }
 }
 
@@ -163,6 +198,10 @@ public class RewardTests
         Assert.True(TestGame.WaitFor(() => TestGame.Popup("TournamentRewardPopup"), 15));
         Assert.Equal(new[] { "Ed", "Ana", "Di", "Cy" }, popup.userIDs.Take(4).Select(t => t.text));
         Assert.All(popup.userIDs.Take(4), t => Assert.True(t.gameObject.activeInHierarchy));
+        popup.SetGUI(HistoryTests.Ranking(AccountManager.instance.playerAccount.id, 5));
+        Assert.True(popup.userIDs[9].gameObject.activeInHierarchy);
+        Assert.Equal("Ana", popup.userIDs[9].text);
+        Assert.Equal("11", popup.tenthUserRank.text);
 
         TestGame.Boot(prefs);
         Assert.Contains("SilverMedals: x2", TestGame.Run("show"));
@@ -296,6 +335,10 @@ public class ErrorPopupTests
 
         TestGame.Run("key escape");
         Assert.True(TestGame.WaitFor(() => !TestGame.Popup("ErrorPopup")));
+
+        TestGame.Run("click History");
+        Assert.True(TestGame.WaitFor(() => TestGame.Popup("ErrorPopup")));
+        Assert.Equal(1, popup.fillImage.transform.DOKill());
     }
 }
 

@@ -27,11 +27,11 @@ public class FirstPlayTests
         Assert.Contains("[LetsGo] Let's go (cannot be pressed)", TestGame.Run("show"));
         Assert.Contains("cannot be pressed", TestGame.Run("click LetsGo"));
 
-        TestGame.Run("type Name Ana");
+        TestGame.Run("type Name Tom & Jerry");
         Game.Wait(0.1f);
         TestGame.Run("click LetsGo");
         Assert.True(TestGame.WaitFor(() => TestGame.Popup("GetReadyPopup")));
-        Assert.Equal("Ana", AccountManager.instance.playerAccount.username);
+        Assert.Equal("Tom & Jerry", AccountManager.instance.playerAccount.username);
         Assert.Null(AccountManager.instance.playerLastTournament);
 
         Game.Wait(0.6f);
@@ -312,6 +312,13 @@ public class LosingTests
         Game.Wait(4);
         Assert.Equal(GameplayPhase.WaitingPlayerToMove, GameplayManager.instance.currentPhase);
         Assert.False(TestGame.Popup("LoseGamePopup"));
+
+        // Continued on a cleared board, the lost game goes on
+        LoseWithScore();
+        TestGame.SetBoard(Enumerable.Repeat("..........", 10).ToArray());
+        GameplayManager.instance.ContinueLostGame();
+        Game.Wait(1);
+        Assert.Equal(GameplayPhase.WaitingPlayerToMove, GameplayManager.instance.currentPhase);
     }
 }
 
@@ -458,5 +465,16 @@ public class BackKeyTests
         Game.Wait(0.6f);
         TestGame.Run("key escape");
         Assert.True(TestGame.WaitFor(() => !TestGame.Popup("HowToPlayPopup")));
+
+        // Stepping back while skipping some screens keeps the order of the rest
+        GuiNavigationManager navigation = GuiNavigationManager.Instance;
+        navigation.ClearStack();
+        navigation.PushScreen(ScreenID.MainLobby);
+        navigation.PushScreen(ScreenID.Gameplay);
+        navigation.PushScreen(ScreenID.MainLobby);
+        navigation.PushScreen(ScreenID.Gameplay);
+        navigation.ReturnToPreviousScreen(new List<ScreenID> { ScreenID.None });
+        Assert.True(TestGame.Screen("MainLobby"));
+        Assert.False(TestGame.Screen("Gameplay"));
     }
 }

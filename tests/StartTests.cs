@@ -23,6 +23,13 @@ public class StartTests
         TestGame.Boot(prefs);
         Assert.Equal(id, AccountManager.instance.playerAccount.id);
         Assert.Contains("Click here to start your first tournament", TestGame.Run("show"));
+
+        // A server that lost the account: the login fails and the game stays on the splash
+        TestGame.StartServer();
+        TestGame.Boot(prefs, waitForLobby: false);
+        Assert.True(TestGame.WaitFor(() => TestGame.Run("show").Contains("NoInternetMessage")));
+        Game.Wait(2);
+        Assert.Equal("Splash", EngineRunner.activeSceneName);
     }
 
     [Fact]

@@ -227,18 +227,37 @@ public class PelnorixTests : IClassFixture<RoundFixture>
 public class GridArrangerTests
 {
     [Fact]
-    public void ArrangeGridLaysAnotherSetOfSlotsRowByRow()
+    public void ArrangeGridLaysTheSlotsRowByRowAgain()
     {
         TestGame.Start();
         GridArranger arranger = Game.All<GridArranger>().Single();
         Assert.Equal(100, arranger.transform.childCount);
         Assert.Equal(new Vector3(3, 7, 0), arranger.transform.GetChild(73).localPosition);
 
+        arranger.gridOffset = new Vector2(1, 0);
         TestGame.Run("send Grid ArrangeGrid");
-        Assert.Equal(200, arranger.transform.childCount);
-        Transform added = arranger.transform.GetChild(173);
-        Assert.Equal(new Vector3(3, 17, 0), added.localPosition);
-        Assert.Equal(7, added.GetComponent<GridSlot>().row);
-        Assert.Equal(3, added.GetComponent<GridSlot>().column);
+        Assert.Equal(100, arranger.transform.childCount);
+        Transform slot = arranger.transform.GetChild(73);
+        Assert.Equal(new Vector3(4, 7, 0), slot.localPosition);
+        Assert.Equal(7, slot.GetComponent<GridSlot>().row);
+        Assert.Equal(3, slot.GetComponent<GridSlot>().column);
+    }
+}
+
+public class ShineTests
+{
+    [Fact]
+    public void StoppedBetweenTwoShinesTheShardStaysStill()
+    {
+        TestGame.Start();
+        SpriteShardShineAnimation shine = Game.All<SpriteShardShineAnimation>().Single();
+        TestGame.Run("send SparkleShard StopAnimation");
+        Game.Wait(1.2f);
+        TestGame.Run("send SparkleShard PlayAnimation");
+        Game.Wait(1);
+        TestGame.Run("send SparkleShard StopAnimation");
+        Game.Wait(1.2f);
+        Assert.Equal(Vector3.one, shine.transform.localScale);
+        Assert.Equal(0f, shine.mySpriteRenderer.color.a);
     }
 }

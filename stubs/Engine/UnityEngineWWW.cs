@@ -13,9 +13,10 @@ namespace UnityEngine
         public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value));
     }
 
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        readonly HttpRequestMessage _request;
         readonly Task<(byte[] body, string error)> _task;
 
         public WWW(string url) : this(url, null, null) { }
@@ -27,8 +28,10 @@ namespace UnityEngine
             if (headers != null)
                 foreach (KeyValuePair<string, string> h in headers)
                     if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value)) req.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
-            _task = Send(req);
+            _task = Send(_request = req);
         }
+
+        public void Dispose() => _request.Dispose();
 
         static async Task<(byte[], string)> Send(HttpRequestMessage req)
         {
