@@ -1138,9 +1138,7 @@ public class GameplayManager : MonoBehaviour {
 
         float maxPieceDuration = 2.4f;
         float totalDuration = 0.6f;
-        // totalDuration and maxPieceDuration are passed in swapped order compared with the
-        // callee's parameters. As written the callee gets 0.6 as its maximum and 2.4 as its total.
-        NoPossibleMovesAnimation_RandomPieces(totalDuration, maxPieceDuration, onFinished);
+        NoPossibleMovesAnimation_RandomPieces(maxPieceDuration, totalDuration, onFinished);
     }
 
     private void ResetPlacedPiecesToPossibleMoves () {
@@ -1213,9 +1211,9 @@ public class GameplayManager : MonoBehaviour {
         }
 
         if (gridSlotsToAnimate.Count > 0) {
-            // The step is the total spread over the piece count, capped. With 2.4 and 0.6 as
-            // received and 40 pieces, the step is min(0.06, 0.6) = 0.06, so the last greys at 2.34
-            // s and onFinished runs at 2.4 s.
+            // The step is the total spread over the piece count, capped. With 2.4 as the cap, 0.6
+            // as the total and 40 pieces, the step is min(0.015, 2.4) = 0.015, so onFinished runs
+            // at 0.6 s.
             float delayPerObject = System.Math.Min((1.0f / gridSlotsToAnimate.Count) * totalDuration, maxPieceDuration);
 
             int i = 0;
