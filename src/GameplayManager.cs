@@ -76,11 +76,10 @@ public class GameplayManager : MonoBehaviour {
         }
     }
 
-    private float _gameTimerEnd {
+    private float _remainingSeconds {
         get {
             return AccountManager.instance.playerLastTournament.GetRemainingSeconds();
         }
-        set { }
     }
 
     public bool rewardedAdWatched {
@@ -254,13 +253,13 @@ public class GameplayManager : MonoBehaviour {
 
     /* Returns a list containing all the slots free for the player to use */
     private List<GridSlot> GetGridSlotAvailableForPlayerList () {
-        List<GridSlot> avilableList = new List<GridSlot>();
+        List<GridSlot> availableList = new List<GridSlot>();
         foreach (GridSlot gridSlot in _gridSlots.Values) {
             if (gridSlot.IsAvailableForPlayerPiece()) {
-                avilableList.Add(gridSlot);
+                availableList.Add(gridSlot);
             }
         }
-        return avilableList;
+        return availableList;
     }
 
     /* Returns a list containing all the slots free and do not make a blast to the player to use */
@@ -319,51 +318,48 @@ public class GameplayManager : MonoBehaviour {
         GridSlot gridSlotAux;
 
         for (int i = 0; i < Constants.GRID_SIZE; i++) {
-            List<GridSlot> currentRowGridSlotsToBlastList = new List<GridSlot>();
+            List<GridSlot> currentColumnGridSlotsToBlastList = new List<GridSlot>();
             // Starts true and flips to false on the first slot that is neither blastable nor one
             // of the player's pending slots.
-            bool hasTheRowAnyEmptySpace = true;  // initialized to true in order to enter the loop for the first time
+            bool canColumnBlast = true;
 
             // The line multiplier is the highest multiplier among its blastable slots, starting at
             // 1. A column with multipliers 2 and 5 gives 5.
-            int rowMaxMultiplier = 1;
-            for (int row = 0; row < Constants.GRID_SIZE; row++) {
-                // Here the outer index is the column and the inner one the row, so this pass scans
-                // a column even though its variables say row. It is reported as Vertical.
-                gridSlotAux = GetGridSlot(row, i);
-
-                if (gridSlotAux.IsBlastable()) {
-                    currentRowGridSlotsToBlastList.Add(gridSlotAux);
-                    rowMaxMultiplier = System.Math.Max(gridSlotAux.GetMultiplier(), rowMaxMultiplier);
-                }
-                else if (!playerGridSlots.Contains(gridSlotAux)) {
-                    hasTheRowAnyEmptySpace = false;
-                }
-            }
-
-            if (hasTheRowAnyEmptySpace) {
-                blastDataList.Add(new BlastData(currentRowGridSlotsToBlastList, BlastOrientation.Vertical, i, rowMaxMultiplier));
-            }
-
-            List<GridSlot> currentColumnGridSlotsToBlastList = new List<GridSlot>();
-            bool hasTheColumnAnyEmptySpace = true;  // initialized to true in order to enter the loop for the first time
-
             int columnMaxMultiplier = 1;
-            for (int column = 0; column < Constants.GRID_SIZE; column++) {
-                gridSlotAux = GetGridSlot(i, column);
+            for (int row = 0; row < Constants.GRID_SIZE; row++) {
+                gridSlotAux = GetGridSlot(row, i);
 
                 if (gridSlotAux.IsBlastable()) {
                     currentColumnGridSlotsToBlastList.Add(gridSlotAux);
                     columnMaxMultiplier = System.Math.Max(gridSlotAux.GetMultiplier(), columnMaxMultiplier);
                 }
                 else if (!playerGridSlots.Contains(gridSlotAux)) {
-                    hasTheColumnAnyEmptySpace = false;
+                    canColumnBlast = false;
                 }
             }
 
-            if (hasTheColumnAnyEmptySpace) {
-                // This pass walks along fixed row i and is reported as Horizontal.
-                blastDataList.Add(new BlastData(currentColumnGridSlotsToBlastList, BlastOrientation.Horizontal, i, columnMaxMultiplier));
+            if (canColumnBlast) {
+                blastDataList.Add(new BlastData(currentColumnGridSlotsToBlastList, BlastOrientation.Vertical, i, columnMaxMultiplier));
+            }
+
+            List<GridSlot> currentRowGridSlotsToBlastList = new List<GridSlot>();
+            bool canRowBlast = true;
+
+            int rowMaxMultiplier = 1;
+            for (int column = 0; column < Constants.GRID_SIZE; column++) {
+                gridSlotAux = GetGridSlot(i, column);
+
+                if (gridSlotAux.IsBlastable()) {
+                    currentRowGridSlotsToBlastList.Add(gridSlotAux);
+                    rowMaxMultiplier = System.Math.Max(gridSlotAux.GetMultiplier(), rowMaxMultiplier);
+                }
+                else if (!playerGridSlots.Contains(gridSlotAux)) {
+                    canRowBlast = false;
+                }
+            }
+
+            if (canRowBlast) {
+                blastDataList.Add(new BlastData(currentRowGridSlotsToBlastList, BlastOrientation.Horizontal, i, rowMaxMultiplier));
             }
         }
         return blastDataList;
@@ -419,8 +415,7 @@ public class GameplayManager : MonoBehaviour {
         // deduplicated before animating and destroying them.
         List<PieceData> destroyedBlastedPieces = new List<PieceData>();
         foreach (GridSlot gridSlot in blastedGridSlots) {
-            List<PieceData> auxList = gridSlot.ReceiveBlastDamage();
-            foreach (PieceData pieceData in auxList) {
+            foreach (PieceData pieceData in gridSlot.ReceiveBlastDamage()) {
                 if (!destroyedBlastedPieces.Contains(pieceData)) {
                     destroyedBlastedPieces.Add(pieceData);
                 }
@@ -665,7 +660,7 @@ public class GameplayManager : MonoBehaviour {
     #region Timer
 
     public float GetRemainingSeconds () {
-        return _gameTimerEnd;
+        return _remainingSeconds;
     }
 
     #endregion
@@ -797,15 +792,15 @@ public class GameplayManager : MonoBehaviour {
     private List<LoseCondition> GetLoseConditionsFullfilled () {
         List<LoseCondition> loseConditions = new List<LoseCondition>();
         
-        List<PieceGroupMaster> master = PieceGroupManager.instance.GetRemainingPieceGroupMasterList();
+        List<PieceGroupMaster> remainingPieceGroupMasters = PieceGroupManager.instance.GetRemainingPieceGroupMasterList();
         // An empty remaining list never counts as a loss, since new pieces are about to spawn.
         // Timeout is only recorded alongside CannotMove.
-        if (master.Count > 0 && !CanPlaceSomePiece(master)) {
+        if (remainingPieceGroupMasters.Count > 0 && !CanPlaceSomePiece(remainingPieceGroupMasters)) {
              loseConditions.Add(LoseCondition.CannotMove);
 
             // This call also sets _isTimeout as a side effect, which Update picks up, so a check
             // that looks read-only can trigger the loss flow.
-            if (_gameTimerEnd <= 0.0f) {
+            if (_remainingSeconds <= 0.0f) {
                 _isTimeout = true;
                 loseConditions.Add(LoseCondition.Timeout);
             }
@@ -815,8 +810,7 @@ public class GameplayManager : MonoBehaviour {
     }
 
     private bool IsLoseConditionFullfilled () {
-        List<LoseCondition> conditions = GetLoseConditionsFullfilled();
-        return conditions.Count > 0;
+        return GetLoseConditionsFullfilled().Count > 0;
     }
 
     #endregion
@@ -825,21 +819,21 @@ public class GameplayManager : MonoBehaviour {
 
     /* Returns whether the player blasts a row or a column */
     private bool WouldCauseABlast (GridSlot gSlot) {
-        bool _row = true, _col = true;
+        bool rowWouldBlast = true, columnWouldBlast = true;
         GridSlot checkedSlot;
         for (int row = 0; row < GetGridRowsAmount(); row++) {
             checkedSlot = GetGridSlot(row, gSlot.column);
             if (!checkedSlot.IsSame(gSlot)) {
-                _col &= checkedSlot.IsBlastable();
+                columnWouldBlast &= checkedSlot.IsBlastable();
             }
         }
         for (int column = 0; column < GetGridColumnsAmount(); column++) {
             checkedSlot = GetGridSlot(gSlot.row, column);
             if (!checkedSlot.IsSame(gSlot)) {
-                _row &= checkedSlot.IsBlastable();
+                rowWouldBlast &= checkedSlot.IsBlastable();
             }
         }
-        return gSlot.IsAvailableForPlayerPiece() && (_row || _col);
+        return gSlot.IsAvailableForPlayerPiece() && (rowWouldBlast || columnWouldBlast);
     }
 
     /* Returns whether the player blasts a row or a column */
@@ -848,26 +842,26 @@ public class GameplayManager : MonoBehaviour {
         bool rowMatch = false, columnMatch = false;
 
         foreach (GridSlot gSlot in gSlots) {
-            bool _row = true, _col = true;
+            bool rowWouldBlast = true, columnWouldBlast = true;
 
             for (int i = 0; i < GetGridRowsAmount(); i++) {
                 checkedGridSlot = GetGridSlot(i, gSlot.column);
                 // Slots in the set under test are skipped, since they are the ones about to be
                 // filled.
                 if (!gSlots.Exists((GridSlot slot) => { return slot.IsSame(checkedGridSlot); })) {
-                    _col &= checkedGridSlot.IsBlastable();
+                    columnWouldBlast &= checkedGridSlot.IsBlastable();
                 }
             }
 
             for (int i = 0; i < GetGridColumnsAmount(); i++) {
                 checkedGridSlot = GetGridSlot(gSlot.row, i);
                 if (!gSlots.Exists((GridSlot slot) => { return slot.IsSame(checkedGridSlot); })) {
-                    _row &= checkedGridSlot.IsBlastable();
+                    rowWouldBlast &= checkedGridSlot.IsBlastable();
                 }
             }
             // True if any slot in the set completes its row or column.
-            rowMatch |= _row;
-            columnMatch |= _col;
+            rowMatch |= rowWouldBlast;
+            columnMatch |= columnWouldBlast;
         }
 
         return rowMatch || columnMatch;
@@ -996,7 +990,7 @@ public class GameplayManager : MonoBehaviour {
         float speed = 30f;
         // The flight time grows with distance at 30 units per second. Starting 6 units away takes
         // 0.2 s, and the rotation uses the same duration.
-        float time = (pieceBehaviour.transform.localPosition - Vector3.zero).magnitude / speed;
+        float time = pieceBehaviour.transform.localPosition.magnitude / speed;
 
         pieceBehaviour.transform.DOLocalJump(Vector3.zero, 0.5f, 1, time).SetEase(PowerupsManager.instance.jokerMoveAnimationCurve)
              .OnComplete(() => {
@@ -1144,8 +1138,6 @@ public class GameplayManager : MonoBehaviour {
     private void ResetPlacedPiecesToPossibleMoves () {
         int gridSize = GetGridRowsAmount();
         for (int row = gridSize-1; row >= 0; row--) {
-            List<PieceData> gridSlotsToAnimate = new List<PieceData>();
-
             for (int column = 0; column < gridSize; column++) {
                 if (GetGridSlot(row, column).HasRegularPiece()) {
                     GetGridSlot(row, column).GetPieceDataByPieceType(PieceType.Regular).pieceBehaviour.ChangeAllMaterials(SpritesManager.instance.pieceEnabledMaterial);
@@ -1156,7 +1148,7 @@ public class GameplayManager : MonoBehaviour {
     }
 
     private void NoPossibleMovesAnimation_DescendingRows (float maxRowDuration, float totalDuration, System.Action onFinished) {
-        List<List<PieceData>> gridSlotsToAnimate = new List<List<PieceData>>();
+        List<List<PieceData>> rowsToAnimate = new List<List<PieceData>>();
 
         for (int row = GetGridRowsAmount() - 1; row >= 0; row--) {
             List<PieceData> currentRow = new List<PieceData>();
@@ -1169,24 +1161,24 @@ public class GameplayManager : MonoBehaviour {
             }
 
             if (currentRow.Count > 0) {
-                gridSlotsToAnimate.Add(currentRow);
+                rowsToAnimate.Add(currentRow);
             }
         }
 
-        if (gridSlotsToAnimate.Count > 0) {
+        if (rowsToAnimate.Count > 0) {
             // With a single populated row this divides by zero, giving infinity, which the cap
             // clamps to maxRowDuration.
-            float delayPerRow = System.Math.Min((1.0f / (gridSlotsToAnimate.Count - 1)) * totalDuration, maxRowDuration);
-            for (int i = 0; i < gridSlotsToAnimate.Count; i++) {
-                for (int j = 0; j < gridSlotsToAnimate[i].Count; j++) {
+            float delayPerRow = System.Math.Min((1.0f / (rowsToAnimate.Count - 1)) * totalDuration, maxRowDuration);
+            for (int i = 0; i < rowsToAnimate.Count; i++) {
+                for (int j = 0; j < rowsToAnimate[i].Count; j++) {
                     int auxRow = i, auxElem = j;
 
                     DOVirtual.DelayedCall(delayPerRow * auxRow, () => {
-                        gridSlotsToAnimate[auxRow][auxElem].pieceBehaviour.ChangeAllMaterials(SpritesManager.instance.pieceDisabledMaterial);
+                        rowsToAnimate[auxRow][auxElem].pieceBehaviour.ChangeAllMaterials(SpritesManager.instance.pieceDisabledMaterial);
                     }, true);
                 }
             }
-            DOVirtual.DelayedCall(delayPerRow * gridSlotsToAnimate.Count, () => {
+            DOVirtual.DelayedCall(delayPerRow * rowsToAnimate.Count, () => {
                 if (onFinished != null) {
                     onFinished();
                 }
@@ -1198,36 +1190,36 @@ public class GameplayManager : MonoBehaviour {
     }
 
     private void NoPossibleMovesAnimation_RandomPieces (float maxPieceDuration, float totalDuration, System.Action onFinished) {
-        List<PieceData> gridSlotsToAnimate = new List<PieceData>();
+        List<PieceData> piecesToAnimate = new List<PieceData>();
 
         int gridSize = GetGridRowsAmount();
         for (int row = 0; row < gridSize; row++) {
             for (int column = 0; column < gridSize; column++) {
                 if (GetGridSlot(row, column).HasRegularPiece()) {
-                    gridSlotsToAnimate.Add(GetGridSlot(row, column).GetPieceDataByPieceType(PieceType.Regular));
+                    piecesToAnimate.Add(GetGridSlot(row, column).GetPieceDataByPieceType(PieceType.Regular));
                 }
 
             }
         }
 
-        if (gridSlotsToAnimate.Count > 0) {
+        if (piecesToAnimate.Count > 0) {
             // The step is the total spread over the piece count, capped. With 2.4 as the cap, 0.6
             // as the total and 40 pieces, the step is min(0.015, 2.4) = 0.015, so onFinished runs
             // at 0.6 s.
-            float delayPerObject = System.Math.Min((1.0f / gridSlotsToAnimate.Count) * totalDuration, maxPieceDuration);
+            float delayPerObject = System.Math.Min((1.0f / piecesToAnimate.Count) * totalDuration, maxPieceDuration);
 
             int i = 0;
-            while (gridSlotsToAnimate.Count > 0) {
+            while (piecesToAnimate.Count > 0) {
                 // Pieces are drawn at random without repeats, so each one greys exactly once and
                 // in random order.
-                PieceData auxPieceData = RandomGenerator.RandomFromList(gridSlotsToAnimate);
+                PieceData auxPieceData = RandomGenerator.RandomFromList(piecesToAnimate);
 
                 DOVirtual.DelayedCall(delayPerObject * i, () => {
                     AudioManager.Instance.PlayGreyShapeSound();
                     auxPieceData.pieceBehaviour.ChangeAllMaterials(SpritesManager.instance.pieceDisabledMaterial);
                 }, true);
 
-                gridSlotsToAnimate.Remove(auxPieceData);
+                piecesToAnimate.Remove(auxPieceData);
                 i++;
             }
             DOVirtual.DelayedCall(delayPerObject * i, () => {
