@@ -23,17 +23,17 @@ public class AudioClipsPack : ScriptableObject
             if (_audioClipsDictionary == null)
             {
                 _audioClipsDictionary = new Dictionary<AudioClipId, AudioClip>();
-                foreach (CustomPair<AudioClipId, AudioClip> audioClip in audioClips)
+                foreach (CustomPair<AudioClipId, AudioClip> audioClipPair in audioClips)
                 {
                     // When an id appears twice, the first entry wins and the later one is only
                     // logged.
-                    if (_audioClipsDictionary.ContainsKey(audioClip.First))
+                    if (_audioClipsDictionary.ContainsKey(audioClipPair.First))
                     {
-                        Debug.LogWarning("The audio clip " + audioClip.First + " was already added, ignoring the new AudioClip. Check the audioClips list!");
+                        Debug.LogWarning("The audio clip " + audioClipPair.First + " was already added, ignoring the new AudioClip. Check the audioClips list!");
                         continue;
                     }
 
-                    _audioClipsDictionary.Add(audioClip.First, audioClip.Second);
+                    _audioClipsDictionary.Add(audioClipPair.First, audioClipPair.Second);
                 }
             }
 

@@ -24,9 +24,8 @@ public class ConfettiSpawner : MonoBehaviour
         for (int i = 0; i < confettiAmount; i++)
         {
             GameObject confetti = CreateConfetti();
-            Vector3 tempEndPosition = spawnerEnd1.position;
 
-            Vector3 endPosition = new Vector3(RandomGenerator.Random(tempEndPosition.x, spawnerEnd2.position.x),RandomGenerator.Random(spawnerEnd1.position.y, spawnerEnd2.position.y), RandomGenerator.Random(spawnerEnd1.position.z, spawnerEnd2.position.z));
+            Vector3 endPosition = new Vector3(RandomGenerator.Random(spawnerEnd1.position.x, spawnerEnd2.position.x),RandomGenerator.Random(spawnerEnd1.position.y, spawnerEnd2.position.y), RandomGenerator.Random(spawnerEnd1.position.z, spawnerEnd2.position.z));
             Vector3 rotation = new Vector3(0, 0, RandomGenerator.Random(rotationMin, rotationMax));
             float duration = RandomGenerator.Random(durationMin, durationMax);
 
@@ -39,12 +38,12 @@ public class ConfettiSpawner : MonoBehaviour
 
     GameObject CreateConfetti()
     {
-        GameObject temp = new GameObject("confetti", typeof(Image));
-        temp.transform.SetParent(spawnerOrigin, false);
+        GameObject confetti = new GameObject("confetti", typeof(Image));
+        confetti.transform.SetParent(spawnerOrigin, false);
         // The index bounds are 0 and Count, which assumes the upper bound is exclusive; the list
         // must not be empty.
-        temp.GetComponent<Image>().sprite = confettiSprites[RandomGenerator.Random(0, confettiSprites.Count)];
+        confetti.GetComponent<Image>().sprite = confettiSprites[RandomGenerator.Random(0, confettiSprites.Count)];
 
-        return temp;
+        return confetti;
     }
 }

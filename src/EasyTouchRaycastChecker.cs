@@ -70,12 +70,12 @@ public class EasyTouchRaycastChecker : MonoBehaviour
     /// </summary>
     private List<GameObject> GetRaycastedObjects(Vector2 position)
     {
-        Collider2D[] hittedObjects = Physics2D.OverlapPointAll(position, _targetLayerMask, _minDepth, _maxDepth);
+        Collider2D[] hitColliders = Physics2D.OverlapPointAll(position, _targetLayerMask, _minDepth, _maxDepth);
 
         List<GameObject> result = new List<GameObject>();
-        for (int i = 0; i < hittedObjects.Length; i++)
+        for (int i = 0; i < hitColliders.Length; i++)
         {
-            result.Add(hittedObjects[i].gameObject);
+            result.Add(hitColliders[i].gameObject);
         }
         return result;
     }

@@ -418,17 +418,17 @@ public class FacebookManager : MonoBehaviour
         StartCoroutine(_GetProfilePictureFromURL((string)((IDictionary<string, object>)res.ResultDictionary["data"])["url"]));
     }
 
-    IEnumerator _GetProfilePictureFromURL(string URL)
+    IEnumerator _GetProfilePictureFromURL(string url)
     {
-        WWW url = new WWW(URL);
+        WWW www = new WWW(url);
 
         // The texture is allocated before the download finishes; LoadImageIntoTexture then
         // replaces its size and format with those of the downloaded image.
         profilePicture = new Texture2D(128, 128, TextureFormat.DXT1, false);
 
-        yield return url;
+        yield return www;
 
-        url.LoadImageIntoTexture(profilePicture);
+        www.LoadImageIntoTexture(profilePicture);
 
         Debug.Log("Working");
 
@@ -593,7 +593,7 @@ public class FacebookManager : MonoBehaviour
             // The data payload is an empty dictionary, so the request carries "{}" as its data.
             var data = new Dictionary<string, string>();
 
-            string message = Json.Serialize(data);
+            string dataJson = Json.Serialize(data);
 
             FB.AppRequest(
                 "message",
@@ -601,7 +601,7 @@ public class FacebookManager : MonoBehaviour
                 null,
                 null,
                 null,
-                message,
+                dataJson,
                 "title",
                 SendFBInvitationCallback
             );

@@ -21,15 +21,15 @@ public class FloatingBlastComboAnimation : MonoBehaviour {
 		
 		// Combo 2 picks the first prefab and larger combos clamp to the last, e.g. 6 with three
 		// prefabs gives index 2; comboAmount must be at least 2.
-		int comboPosition = Math.Min(comboAmount - 2, comboPrefabs.Count-1);
-		GameObject comboPopUp = comboPrefabs[comboPosition];
+		int comboPrefabIndex = Math.Min(comboAmount - 2, comboPrefabs.Count-1);
+		GameObject comboPrefab = comboPrefabs[comboPrefabIndex];
 
-		_child = Instantiate(comboPopUp, transform);
+		_child = Instantiate(comboPrefab, transform);
 		SpriteRenderer[] spriteRenderers = GetComponentsInChildren<SpriteRenderer>();
 		foreach (var spriteRenderer in spriteRenderers) {
-			spriteRenderer.GetComponent<SpriteRenderer>().sortingOrder = 3;
+			spriteRenderer.sortingOrder = 3;
 			// Opaque white so every fade starts from full alpha.
-			spriteRenderer.GetComponent<SpriteRenderer>().color = Color.white;
+			spriteRenderer.color = Color.white;
 		}
 
 		_onComplete = onComplete;

@@ -91,7 +91,7 @@ public class GuiNavigationManager : MonoBehaviour
 
     private void OnDisable()
     {
-        UnsuscribeEvents();
+        UnsubscribeEvents();
     }
 
     void Start()
@@ -105,7 +105,7 @@ public class GuiNavigationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Suscribe or unsuscribe to logical events here
+    /// Subscribe or unsubscribe to logical events here
     /// </summary>
     private void InitEvents()
     {
@@ -113,9 +113,9 @@ public class GuiNavigationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Suscribe or unsuscribe to logical events here
+    /// Subscribe or unsubscribe to logical events here
     /// </summary>
-    private void UnsuscribeEvents()
+    private void UnsubscribeEvents()
     {
         EventDispatcher.OnEscapeKeyPressedHandler -= OnEscapeKeyPressed;
     }
@@ -126,8 +126,6 @@ public class GuiNavigationManager : MonoBehaviour
 
         for (int i = 0; i < _screenList.Count; i++)
         {
-            BlastsScreen screen = _screenList[i];
-
             if (_screenList[i] != null)
             {
                 // Dictionary.Add throws if two screens share an id; null list entries are skipped.

@@ -74,11 +74,11 @@ public class GuiPopupManager : MonoBehaviour
 
     private void OnDisable()
     {
-        UnsuscribeEvents();
+        UnsubscribeEvents();
     }
 
     /// <summary>
-    /// Suscribe or unsuscribe to logical events here
+    /// Subscribe or unsubscribe to logical events here
     /// </summary>
     private void InitEvents()
     {
@@ -86,9 +86,9 @@ public class GuiPopupManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Suscribe or unsuscribe to logical events here
+    /// Subscribe or unsubscribe to logical events here
     /// </summary>
-    private void UnsuscribeEvents()
+    private void UnsubscribeEvents()
     {
 
     }
@@ -99,8 +99,6 @@ public class GuiPopupManager : MonoBehaviour
 
         for (int i = 0; i < _popupList.Count; i++)
         {
-            BlastsPopup popup = _popupList[i];
-
             if (_popupList[i] != null)
             {
                 // Dictionary.Add throws on duplicate popup ids; null entries are skipped.

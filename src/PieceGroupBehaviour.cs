@@ -378,15 +378,15 @@ public class PieceGroupBehaviour : MonoBehaviour
 
         // Counts down per finished piece; the group is removed and destroyed only after the last
         // one lands.
-        int _remainingPiecesToMove = _piecesBehaviours.Count;
+        int remainingPiecesToMove = _piecesBehaviours.Count;
         foreach (PieceBehaviour pieceBehaviour in _piecesBehaviours)
         {
             pieceBehaviour.MoveToGrid(pieceBehaviour.GetRaycastedGridSlot(), () =>
             {
                 pieceAuxiliarDataList.Add(new PieceAuxiliarData(pieceBehaviour));
 
-                _remainingPiecesToMove--;
-                if (_remainingPiecesToMove <= 0)
+                remainingPiecesToMove--;
+                if (remainingPiecesToMove <= 0)
                 {
                     //All pieces are in place
                     PieceGroupManager.instance.RemovePieceGroupBehaviour(this);

@@ -208,7 +208,7 @@ public class PieceGroupManager : MonoBehaviour {
         }
     }
     
-    public PieceGroupBehaviour SpawnPieceGroupBehaviourAt(PieceGroupMaster pieceGroupMaster, Transform transform, bool addToRemainingPieces = true, PieceColor pieceColor = PieceColor.None)
+    public PieceGroupBehaviour SpawnPieceGroupBehaviourAt(PieceGroupMaster pieceGroupMaster, Transform parent, bool addToRemainingPieces = true, PieceColor pieceColor = PieceColor.None)
     {
         PieceGroupData pieceGroupData;
         // None means pick a random colour.
@@ -217,7 +217,7 @@ public class PieceGroupManager : MonoBehaviour {
         else
             pieceGroupData = new PieceGroupData(pieceGroupMaster, pieceColor);
         
-        PieceGroupBehaviour pieceGroupBehaviour = Instantiate(pieceGroupPrefab, transform).GetComponent<PieceGroupBehaviour>();
+        PieceGroupBehaviour pieceGroupBehaviour = Instantiate(pieceGroupPrefab, parent).GetComponent<PieceGroupBehaviour>();
         pieceGroupBehaviour.Initialize(pieceGroupData);
         
         if(addToRemainingPieces)
@@ -263,13 +263,12 @@ public class PieceGroupManager : MonoBehaviour {
             
             for (int i = 0; i < _remainingPieceGroupBehaviourList.Count; i++)
             {
-                int index = i;
                 animations++;
-                _remainingPieceGroupBehaviourList[index].transform.DOScale(0, 0.4f).SetEase(Ease.InBack).OnComplete((() =>
+                _remainingPieceGroupBehaviourList[i].transform.DOScale(0, 0.4f).SetEase(Ease.InBack).OnComplete(() =>
                 {
                     animations--;
                     checkIfAllAnimationsFinished();
-                }));
+                });
             }
         }
 

@@ -59,9 +59,9 @@ public class PieceGroupMaster
         int result = 0;
         foreach (List<bool> row in piecesStructure)
         {
-            foreach (bool col in row)
+            foreach (bool cell in row)
             {
-                if (col)
+                if (cell)
                 {
                     result += 1;
                 }

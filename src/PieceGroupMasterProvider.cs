@@ -56,8 +56,8 @@ public class PieceGroupMasterProvider : MonoBehaviour
         string jsonText = weightedPieceGroupShapesJson.text;
         // Clearing first keeps the list from doubling if this load runs again.
         _weightedPieceGroupShapeList.Clear();
-        List<WeightedElement<PieceGroupShape>> pieceGroupMasterList = JsonSerializerUtil.DeserializeObject<List<WeightedElement<PieceGroupShape>>>(jsonText);
-        foreach (WeightedElement<PieceGroupShape> weightedElement in pieceGroupMasterList)
+        List<WeightedElement<PieceGroupShape>> weightedShapeList = JsonSerializerUtil.DeserializeObject<List<WeightedElement<PieceGroupShape>>>(jsonText);
+        foreach (WeightedElement<PieceGroupShape> weightedElement in weightedShapeList)
         {
             _weightedPieceGroupShapeList.Add(weightedElement.element, weightedElement.weight);
         }

@@ -85,20 +85,20 @@ public class ScoreController : MonoBehaviour
 
     public void ExecutePiecePlacedScore()
     {
-        int score = BalanceParameters.parameters.scoringParameters.placeBlock_pointsPerCell *
+        int placedScore = BalanceParameters.parameters.scoringParameters.placeBlock_pointsPerCell *
                     pendingPlacedPieceDataToScore.Count;
         if (pendingPlacedPieceDataToScore.Count > 0)
         {
-            ShowPlacedPiecesScore(score);
+            ShowPlacedPiecesScore(placedScore);
         }
 
-        AddScore(score);
+        AddScore(placedScore);
         pendingPlacedPieceDataToScore.Clear();
     }
 
     public void ExecuteBlastScore()
     {
-        int score = 0;
+        int blastScore = 0;
 
         pendingBlastDataToScore.Sort((BlastData b1, BlastData b2) => b2.position - b1.position);
         int pointsPerRowColumn = BalanceParameters.parameters.scoringParameters.blast_pointsPerRowColumn *
@@ -108,12 +108,12 @@ public class ScoreController : MonoBehaviour
         int multiplier = GetCurrentUnappliedMultiplier();
         foreach (var blast in pendingBlastDataToScore)
         {
-            score += pointsPerRowColumn;
+            blastScore += pointsPerRowColumn;
             ShowBlastScore(pointsPerRowColumn, blast, multiplier, delay);
             delay += deltaBlastDelay;
         }
 
-        AddScore(score);
+        AddScore(blastScore);
         pendingBlastDataToScore.Clear();
         destroyedPiecesToScore.Clear();
     }
@@ -189,29 +189,29 @@ public class ScoreController : MonoBehaviour
     {
         if (pendingPlacedPieceDataToScore.Count > 0)
         {
-            Vector3 lowerRight = new Vector3(-99f, -99f, 0);
+            Vector3 upperRight = new Vector3(-99f, -99f, 0);
             foreach (var pieceData in pendingPlacedPieceDataToScore)
             {
-                if (lowerRight.x < pieceData.gridSlot.transform.position.x)
+                if (upperRight.x < pieceData.gridSlot.transform.position.x)
                 {
-                    lowerRight = new Vector3(
+                    upperRight = new Vector3(
                         pieceData.gridSlot.transform.position.x,
-                        lowerRight.y,
-                        lowerRight.z
+                        upperRight.y,
+                        upperRight.z
                     );
                 }
 
-                if (lowerRight.y < pieceData.gridSlot.transform.position.y)
+                if (upperRight.y < pieceData.gridSlot.transform.position.y)
                 {
-                    lowerRight = new Vector3(
-                        lowerRight.x,
+                    upperRight = new Vector3(
+                        upperRight.x,
                         pieceData.gridSlot.transform.position.y,
-                        lowerRight.z
+                        upperRight.z
                     );
                 }
             }
 
-            ShowScoreAt(scoreToShow, lowerRight, pendingPlacedPieceDataToScore.First<PieceAuxiliarData>().pieceColor);
+            ShowScoreAt(scoreToShow, upperRight, pendingPlacedPieceDataToScore.First<PieceAuxiliarData>().pieceColor);
         }
     }
 

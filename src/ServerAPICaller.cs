@@ -34,7 +34,7 @@ public class ServerAPICaller : MonoBehaviour
 		StartCoroutine(BaseAPICall(APIMethodName, Request, header, callback)); 
 	}
 
-	IEnumerator BaseAPICall(string APIMethodName, byte[] Request, Dictionary<string,string> header, Action<InterfaceResponse> callback, int currentIntent = 0)
+	IEnumerator BaseAPICall(string APIMethodName, byte[] Request, Dictionary<string,string> header, Action<InterfaceResponse> callback, int retryCount = 0)
 	{
 		string MethodURL = Constants.BASE_GAE_URL + APIMethodName;
 		Debug.Log(MethodURL);
@@ -49,8 +49,8 @@ public class ServerAPICaller : MonoBehaviour
 			if (!string.IsNullOrEmpty(apiCall.error))
 			{
 				Debug.Log(apiCall.error);
-				if (currentIntent < 3) {
-					StartCoroutine(BaseAPICall(APIMethodName, Request, header, callback, currentIntent + 1));
+				if (retryCount < 3) {
+					StartCoroutine(BaseAPICall(APIMethodName, Request, header, callback, retryCount + 1));
 				}
 				else {
 					InterfaceResponse failResponse = new InterfaceResponse();
@@ -61,11 +61,9 @@ public class ServerAPICaller : MonoBehaviour
             }
 			else
 			{
-				InterfaceResponse response = new InterfaceResponse();
-
 				Debug.Log(apiCall.text);
 
-				response = JsonSerializerUtil.DeserializeObject<InterfaceResponse>(apiCall.text);
+				InterfaceResponse response = JsonSerializerUtil.DeserializeObject<InterfaceResponse>(apiCall.text);
 
 				callback(response);
 			}

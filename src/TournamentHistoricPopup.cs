@@ -179,8 +179,8 @@ public class TournamentHistoricPopup : BlastsPopup
         ResetLayout();
         foreach (var tour in tournaments)
         {
-            GameObject prefab = Instantiate(tournamentPrefab, layout);
-            prefab.GetComponent<TournamentHistoryElement>().SetGUI(tour);
+            GameObject historyElement = Instantiate(tournamentPrefab, layout);
+            historyElement.GetComponent<TournamentHistoryElement>().SetGUI(tour);
         }
     }
 

@@ -24,27 +24,27 @@ public class TournamentHistoryElement : MonoBehaviour
         tournamentID.text = t.GetTournamentName() + " #" + t.id.Substring(t.id.Length - 3, 3);
 
 
-        var sorteScoresList = t.scores.OrderBy(o => o.value).ToList();
-        sorteScoresList.Reverse();
-        int position = sorteScoresList.FindIndex(x => x.key == AccountManager.instance.playerAccount.id);
+        var sortedScoresList = t.scores.OrderBy(o => o.value).ToList();
+        sortedScoresList.Reverse();
+        int place = sortedScoresList.FindIndex(x => x.key == AccountManager.instance.playerAccount.id);
 
         // Ladder place suffix
         string suffix = string.Empty;
-        if (position == 0)
+        if (place == 0)
         {
             suffix = "st";
             highlightImage.color = goldHighlightColor;
             highlightImage.enabled = true;
         }
         else
-        if (position == 1)
+        if (place == 1)
         {
             suffix = "nd";
             highlightImage.color = silverHighlightColor;
             highlightImage.enabled = true;
         }
         else
-        if (position == 2)
+        if (place == 2)
         {
             suffix = "rd";
             highlightImage.color = bronzeHighlightColor;
@@ -56,9 +56,9 @@ public class TournamentHistoryElement : MonoBehaviour
             highlightImage.enabled = false;
         }
 
-        this.position.text = (position + 1).ToString() + suffix;
+        this.position.text = (place + 1).ToString() + suffix;
 
-        this.score.text = sorteScoresList[position].value.ToString();
+        this.score.text = sortedScoresList[place].value.ToString();
     }
 
     public void OnClickViewResults()
