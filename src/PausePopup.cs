@@ -64,8 +64,7 @@ public class PausePopup : BlastsPopup
     {
         // Flips the stored setting between 1 (on) and 0 (off); the sprite and mute state follow
         // the new value.
-        int audioState = Prefs.appAudioActive == 1 ? 0 : 1;
-        Prefs.appAudioActive = audioState;
+        Prefs.appAudioActive = Prefs.appAudioActive == 1 ? 0 : 1;
         if (Prefs.appAudioActive == 1)
         {
             soundImage.sprite = soundOn;
@@ -97,8 +96,8 @@ public class PausePopup : BlastsPopup
         
         // The confirm sheet exits upward while the main panel's close also goes upward, unlike
         // most popups here.
-        confirmSubPanel.GetComponent<RectTransform>().DOKill();
-        confirmSubPanel.GetComponent<RectTransform>().DOAnchorPosY(Screen.height, 0.5f).SetEase(GuiPopupManager.Instance.hideCurve).OnComplete(() =>
+        confirmSubPanel.DOKill();
+        confirmSubPanel.DOAnchorPosY(Screen.height, 0.5f).SetEase(GuiPopupManager.Instance.hideCurve).OnComplete(() =>
             {
                 confirmPanel.SetActive(false);
             });
@@ -108,24 +107,24 @@ public class PausePopup : BlastsPopup
     {
         // The x comes from confirmPanel, not confirmSubPanel; only y is reset to start below the
         // screen.
-        confirmSubPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(confirmPanel.GetComponent<RectTransform>().anchoredPosition.x, -Screen.height);
-        confirmSubPanel.GetComponent<RectTransform>().DOAnchorPosY(0f, 0.5f).SetEase(GuiPopupManager.Instance.showCurve);
+        confirmSubPanel.anchoredPosition = new Vector2(confirmPanel.GetComponent<RectTransform>().anchoredPosition.x, -Screen.height);
+        confirmSubPanel.DOAnchorPosY(0f, 0.5f).SetEase(GuiPopupManager.Instance.showCurve);
         confirmState = 1;
         confirmPanel.SetActive(true);
     }
 
     public void OnClickMainLobby()
     {
-        confirmSubPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(confirmPanel.GetComponent<RectTransform>().anchoredPosition.x, -Screen.height);
-        confirmSubPanel.GetComponent<RectTransform>().DOAnchorPosY(0f, 0.5f).SetEase(GuiPopupManager.Instance.showCurve);
+        confirmSubPanel.anchoredPosition = new Vector2(confirmPanel.GetComponent<RectTransform>().anchoredPosition.x, -Screen.height);
+        confirmSubPanel.DOAnchorPosY(0f, 0.5f).SetEase(GuiPopupManager.Instance.showCurve);
         confirmState = 2;
         confirmPanel.SetActive(true);
     }
 
     public void OnClickCancel()
     {
-        confirmSubPanel.GetComponent<RectTransform>().DOKill();
-        confirmSubPanel.GetComponent<RectTransform>().DOAnchorPosY(Screen.height, 0.5f).SetEase(GuiPopupManager.Instance.hideCurve).OnComplete(() =>
+        confirmSubPanel.DOKill();
+        confirmSubPanel.DOAnchorPosY(Screen.height, 0.5f).SetEase(GuiPopupManager.Instance.hideCurve).OnComplete(() =>
         {
             confirmPanel.SetActive(false);
         });

@@ -29,9 +29,7 @@ public class PieceCreationManager : MonoBehaviour
     /// </summary>
     public GameObject InstantiatePiecePrefab(Transform parent)
     {
-        GameObject pieceObj = GameObject.Instantiate(piecePrefab, parent, false);
-
-        return pieceObj;
+        return GameObject.Instantiate(piecePrefab, parent, false);
     }
 
     #endregion Pool Logic

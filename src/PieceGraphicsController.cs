@@ -218,7 +218,7 @@ public class PieceGraphicsController : MonoBehaviour
     {
         // Includes inactive-free children only; GetComponentsInChildren skips inactive objects by
         // default.
-        List<Renderer> renderers = GetComponentsInChildren<Renderer>().Cast<Renderer>().ToList();
+        List<Renderer> renderers = GetComponentsInChildren<Renderer>().ToList();
         for (int i = 0; renderers != null && i < renderers.Count; i++)
         {
             renderers[i].sortingLayerName = layer;
@@ -232,7 +232,7 @@ public class PieceGraphicsController : MonoBehaviour
 
     protected void FadeAnimation(float targetValue, float time, Ease ease, Action onFinished)
     {
-        List<Renderer> renderers = GetComponentsInChildren<Renderer>().Cast<Renderer>().ToList();
+        List<Renderer> renderers = GetComponentsInChildren<Renderer>().ToList();
         for (int i = 0; renderers != null && i < renderers.Count; i++)
         {
             // Renderers whose material lacks a _Color property are left as they are.
@@ -256,7 +256,7 @@ public class PieceGraphicsController : MonoBehaviour
 
     public virtual void ChangeAllMaterials(Material material)
     {
-        List<Renderer> renderers = GetComponentsInChildren<Renderer>().Cast<Renderer>().ToList();
+        List<Renderer> renderers = GetComponentsInChildren<Renderer>().ToList();
         for (int i = 0; renderers != null && i < renderers.Count; i++)
         {
             renderers[i].material = material;

@@ -56,7 +56,7 @@ public class PowerupsManager : MonoBehaviour
         // has to go through it.
         PieceGroupManager.instance.SetPickable(false);
 
-        BlastsPopup jokerPowerupPopup = (BlastsPopup)Popups.Show(PopupID.JokerPopup);
+        BlastsPopup jokerPowerupPopup = Popups.Show(PopupID.JokerPopup);
 
         activePowerupType = PowerupType.Joker;
 
