@@ -14,9 +14,8 @@ public class PieceGroupData
         pieceGroupShape = pieceGroupMaster.pieceGroupShape;
         rotation = pieceGroupMaster.rotation;
 
-        // Picks a random colour by value between 1 and 8; this relies on how RandomGenerator
-        // treats the bounds.
-        pieceColor = (PieceColor)RandomGenerator.Random(1, 8);
+        // Picks a random colour from Blue up to, not including, Max.
+        pieceColor = (PieceColor)RandomGenerator.Random((int)PieceColor.Blue, (int)PieceColor.Max);
     }
     
     public PieceGroupData(PieceGroupMaster pieceGroupMaster, PieceColor pieceColor)

@@ -210,6 +210,6 @@ public class SplashScreen : MonoBehaviour
 
     public void OnClickUpdate()
     {
-        Application.OpenURL("https://play.google.com/store/apps/details?id=com.lannotec.blockpuzzletournament");
+        Application.OpenURL(Constants.ANDROID_APP_LINK);
     }
 }

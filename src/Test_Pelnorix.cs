@@ -12,7 +12,7 @@ public class Test_Pelnorix : MonoBehaviour
 
     public List<SpriteRenderer> gridSprites;
     public SpriteRenderer spriteGO;
-    private List<FakeGridSlot> _mStatus;
+    private List<FakeGridSlot> _mapStatus;
     private List<FakeGridSlot> _obstaclesPlaced;
     private FakeGridSlot _currentSlot;
     private int _options;
@@ -38,9 +38,9 @@ public class Test_Pelnorix : MonoBehaviour
     public void SetPrefixedGridAndSpawnPieces()
     {
         GameplayManager.instance.ResetAndClearGrid();
-        for (int row = 0; row < 10; row++)
+        for (int row = 0; row < Constants.GRID_SIZE; row++)
         {
-            for (int column = 0; column < 10; column++)
+            for (int column = 0; column < Constants.GRID_SIZE; column++)
             {
                 if ( row != column && !(row == 8 && column == 9) && !(row == 9 && column >= 6))
                 {
@@ -57,18 +57,18 @@ public class Test_Pelnorix : MonoBehaviour
     
     private void Update()
     {
-        if (_mStatus == null)
+        if (_mapStatus == null)
         {
             return;
         }
 
         FakeGridSlot auxFakeGridSlot;
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < Constants.GRID_SIZE; i++)
         {
-            for (var j = 0; j < 10; j++)
+            for (var j = 0; j < Constants.GRID_SIZE; j++)
             {
-                auxFakeGridSlot = _mStatus.Find(x => x.row == i && x.column == j);
-                gridSprites[i*10 + j].color = _obstaclesPlaced.Exists(x => x.IsSame(auxFakeGridSlot)) ? Color.yellow :
+                auxFakeGridSlot = _mapStatus.Find(x => x.row == i && x.column == j);
+                gridSprites[i*Constants.GRID_SIZE + j].color = _obstaclesPlaced.Exists(x => x.IsSame(auxFakeGridSlot)) ? Color.yellow :
                     (auxFakeGridSlot.hasRegularPiece ? Color.red : Color.white);
             }
         }
@@ -82,25 +82,25 @@ public class Test_Pelnorix : MonoBehaviour
     [ContextMenu("SetInitialTestGrid")]
     public void SetInitialTestGrid()
     {
-        _mStatus = new List<FakeGridSlot>();
+        _mapStatus = new List<FakeGridSlot>();
         _obstaclesPlaced = new List<FakeGridSlot>();
         _currentSlot = new FakeGridSlot{row = -1, column = -1};
         _options = 0;
 
         bool hasRegularPiece = false;
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < Constants.GRID_SIZE; i++)
         {
-            for (int j = 0; j < 10; j++)
+            for (int j = 0; j < Constants.GRID_SIZE; j++)
             {
                 hasRegularPiece = (i != j) && !(i == 8 && j == 9) && !(i == 9);
-                _mStatus.Add(new FakeGridSlot{row = i, column = j, hasRegularPiece = hasRegularPiece, isBlastable = hasRegularPiece});
+                _mapStatus.Add(new FakeGridSlot{row = i, column = j, hasRegularPiece = hasRegularPiece, isBlastable = hasRegularPiece});
             }
         }
 
         gridSprites = new List<SpriteRenderer>();
-        for (var i = 0; i < 10; i++)
+        for (var i = 0; i < Constants.GRID_SIZE; i++)
         {
-            for (var j = 0; j < 10; j++)
+            for (var j = 0; j < Constants.GRID_SIZE; j++)
             {
                 var go = Instantiate(spriteGO.gameObject);
                 go.transform.position = new Vector3(j-5, i-5, 0);

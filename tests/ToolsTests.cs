@@ -216,7 +216,7 @@ public class PelnorixTests : IClassFixture<RoundFixture>
         Assert.Equal(Color.red, pelnorix.gridSprites[1].color);
         Assert.Equal(Color.white, pelnorix.gridSprites[95].color);
 
-        List<FakeGridSlot> status = (List<FakeGridSlot>)typeof(Test_Pelnorix).GetField("_mStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pelnorix);
+        List<FakeGridSlot> status = (List<FakeGridSlot>)typeof(Test_Pelnorix).GetField("_mapStatus", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pelnorix);
         List<FakeGridSlot> free = pelnorix.GetAvailableFakeGridSlotsNotBlastable(status);
         List<string> expected = new List<string> { "8,8", "8,9" };
         expected.AddRange(Enumerable.Range(0, 10).Select(column => "9," + column));
